@@ -1,0 +1,274 @@
+namespace Ixvalin.Comm {
+	using System;
+	using System.Threading;
+
+	/// <summary>
+	/// Класс-предок для всех подключений.
+	/// </summary>
+	public abstract class CommunicationPort : IDisposable {
+
+		/// <summary>
+		/// Освобождает все ресурсы, использованные подключением.
+		/// </summary>
+		public abstract void Dispose();
+
+		/// <summary>
+		/// Неблокирующий метод открытия подключения.
+		/// </summary>
+		public abstract void Open();
+
+		/// <summary>
+		/// Неблокирующий метод закрытия подключения.
+		/// </summary>
+		public abstract void Close();
+
+		/// <summary>
+		/// Блокирующий метод записи в подключение.
+		/// </summary>
+		/// <param name="data">Передаваемые данные.</param>
+		public abstract void Write(byte[] data);
+
+		/// <summary>
+		/// Возвращает текущее состояние подключения.
+		/// </summary>
+		/// <returns>True, если подключение открыто, иначе false.</returns>
+		public abstract bool GetConnected();
+
+		#region Events
+		private Action<object, byte[]> _DataReceived;
+		private Action<object, byte[]> _DataSent;
+		private Action<object, PortError> _DataError;
+		private Action<object> _ConnectedChanged;
+
+		/// <summary>
+		/// Событие: принятие данных из подключения.
+		/// </summary>
+		public event Action<object, byte[]> DataReceived {
+			// Lock-free subscribe: retries the compare-exchange until no other thread replaced the
+			// delegate between read and write.
+			add {
+				Action<object, byte[]> tmp = this._DataReceived;
+				Action<object, byte[]> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Combine(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataReceived, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+			// Lock-free unsubscribe with the same retry loop as add; removing a handler not
+			// subscribed leaves the list as it was.
+			remove {
+				Action<object, byte[]> tmp = this._DataReceived;
+				Action<object, byte[]> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Remove(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataReceived, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+		}
+
+		/// <summary>
+		/// Событие: отправка данных через подключение.
+		/// </summary>
+		public event Action<object, byte[]> DataSent {
+			// Same lock-free retry pattern as DataReceived.
+			add {
+				Action<object, byte[]> tmp = this._DataSent;
+				Action<object, byte[]> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Combine(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataSent, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+			remove {
+				Action<object, byte[]> tmp = this._DataSent;
+				Action<object, byte[]> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Remove(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataSent, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+		}
+
+		/// <summary>
+		/// Событие: ошибка при работе подключения.
+		/// </summary>
+		public event Action<object, PortError> DataError {
+			// Same lock-free retry pattern as DataReceived.
+			add {
+				Action<object, PortError> tmp = this._DataError;
+				Action<object, PortError> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object, PortError> tmp3 = (Action<object, PortError>)Delegate.Combine(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object, PortError>>(ref this._DataError, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+			remove {
+				Action<object, PortError> tmp = this._DataError;
+				Action<object, PortError> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object, PortError> tmp3 = (Action<object, PortError>)Delegate.Remove(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object, PortError>>(ref this._DataError, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+		}
+
+		/// <summary>
+		/// Событие: изменение состояния подключения (обрыв/установка соединения).
+		/// </summary>
+		public event Action<object> ConnectedChanged {
+			// Same lock-free retry pattern as DataReceived.
+			add {
+				Action<object> tmp = this._ConnectedChanged;
+				Action<object> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object> tmp3 = (Action<object>)Delegate.Combine(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object>>(ref this._ConnectedChanged, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+			remove {
+				Action<object> tmp = this._ConnectedChanged;
+				Action<object> tmp2;
+				do {
+					tmp2 = tmp;
+					Action<object> tmp3 = (Action<object>)Delegate.Remove(tmp2, value);
+					tmp = Interlocked.CompareExchange<Action<object>>(ref this._ConnectedChanged, tmp3, tmp2);
+				} while ((object)tmp != (object)tmp2);
+			}
+		}
+
+		/// <summary>
+		/// В порожденном классе код события.
+		/// </summary>
+		/// <param name="data">Переданные данные.</param>
+		protected virtual void OnDataReceived(byte[] data) {
+			// The field is read twice, so a handler removed on another thread between the check
+			// and the call can leave it null.
+			if (_DataReceived != null)
+				_DataReceived(this, data);
+		}
+
+		/// <summary>
+		/// В порожденном классе код события.
+		/// </summary>
+		/// <param name="data">Переданные данные.</param>
+		protected virtual void OnDataSent(byte[] data) {
+			if (_DataSent != null)
+				_DataSent(this, data);
+		}
+
+		/// <summary>
+		/// В порожденном классе код события.
+		/// </summary>
+		/// <param name="errorcode">Код ошибки.</param>
+		protected virtual void OnError(PortError errorcode) {
+			if (_DataError != null)
+				_DataError(this, errorcode);
+		}
+
+		/// <summary>
+		/// В порожденном классе код события.
+		/// </summary>
+		protected virtual void OnConnectedChanged() {
+			if (_ConnectedChanged != null)
+				_ConnectedChanged(this);
+		}
+		#endregion
+
+		private object _Parameters;
+
+		/// <summary>
+		/// Текущие параметры подключения.
+		/// </summary>
+		public object Parameters {
+			get {
+				return this._Parameters;
+			}
+			protected set {
+				this._Parameters = value;
+			}
+		}
+
+		/// <summary>
+		/// Блокирующий метод ожидания соединения с таймаутом.
+		/// </summary>
+		/// <param name="ms">Время таймаута в миллисекундах.</param>
+		public void WaitConnected(int ms) {
+			// The timeout is counted in 1 ms sleeps, so real wait is at least ms; zero or negative
+			// ms returns at once.
+			while (!Connected && ms > 0) {
+				Thread.Sleep(1);
+				ms--;
+			}
+		}
+
+		/// <summary>
+		/// Устанавливает и возвращает значение состояния подключения.
+		/// </summary>
+		public bool Connected {
+			get {
+				return GetConnected();
+			}
+			// Setting the current value again does nothing; otherwise it only queues Open or
+			// Close, so the state may not have changed on return.
+			set {
+				if (GetConnected() == value) {
+					return;
+				} else {
+					if (value) {
+						this.Open();
+					} else {
+						this.Close();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Манипулятор, для перевода состояния между state в значение UserState.
+		/// </summary>
+		public class UserStateProcessor {
+			private int UserState = 0;
+
+			/// <summary>
+			/// Считывает текущее состояние.
+			/// </summary>
+			public int GetCurrent() {
+				return UserState;
+			}
+
+			/// <summary>
+			/// Меняет текущее состояние.
+			/// </summary>
+			public void Set(int value) {
+				Interlocked.Exchange(ref UserState, value);
+			}
+
+			/// <summary>
+			/// Меняет текущее состояние только если текущее состояние равняется tryval.
+			/// </summary>
+			/// <param name="tryval">Состояние, которое должно быть текущим для изменения.</param>
+			/// <param name="newval">Новое состояние в случае успешного изменения.</param>
+			public bool Switch(int tryval, int newval) {
+				// Returns true only when the value was tryval and is now newval.
+				return Interlocked.CompareExchange(ref UserState, newval, tryval) == tryval;
+			}
+		}
+		public UserStateProcessor UserState = new UserStateProcessor();
+
+		protected CommunicationPort() {
+		}
+
+		/// <summary>
+		/// В порожденном классе устанавливает параметры подключения.
+		/// </summary>
+		/// <param name="Params">Новые параметры.</param>
+		public abstract void SetParameters(Object Params);
+	}
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Threading;
+using Ixvalin.Utils.Mathr;
+using Ixvalin.Utils.Streaming;
+
+namespace Ixvalin.Comm.PipeFile {
+	public class PipeFileReader: IDisposable {
+		//***********************************
+		private String     _FileName;
+		private FileStream _Stream;
+		//***********************************
+		private Thread _RecvThread;
+		//***********************************
+		private volatile Boolean _Closed;
+		//***********************************
+		public Dictionary<UInt32, Action<object, Byte[]>> ReadedCallBacks = new Dictionary<UInt32, Action<object, Byte[]>>();
+		//***********************************
+		public PipeFileReader(string filename) {
+			_FileName = filename;
+			_Stream = new FileStream(filename, FileMode.Open);
+		}
+		//***********************************
+		public void Dispose() { _Stream.Close(); _Stream.Dispose(); }
+		//***********************************
+		public void Close() { _Closed = true;  }
+		public void Open() {
+			_RecvThread = new Thread(_ReceiveThread) {
+				Name = "File:Load:" + _FileName,
+				Priority = ThreadPriority.AboveNormal
+			};
+			_RecvThread.Start();
+		}
+
+		//*************************************************************************************************
+		public event Action<uint, string> DeviceAttached;
+		public event Action<uint, string> DeviceDetached;
+		public event Action<uint, string> PipeAttached;
+		public event Action<uint, string> PipeDetached;
+		//*************************************************************************************************
+		public void _ReceiveThread() {
+			while (!_Closed) {
+				if (_Stream.Length <= _Stream.Position) {
+					_Closed = true;
+					break;
+				}
+
+				ReadSingleLine();
+			}
+		}
+		//*************************************************************************************************
+		public void ReadSingleLine() {
+			UInt32   StreamId = 0;
+			// Caps a block without a valid header at 1206 bytes (16 header + 1190 data).
+			UInt32 BytesToRead = Math.Min(0 + 16 + 1190, (uint)(_Stream.Length - _Stream.Position));
+
+			{
+				// Needs more than 16 bytes left, so a trailing header with an empty payload is
+				// read as raw data instead.
+				if (BytesToRead > 16) {
+					using (var Reader = new FastByteReader(_Stream, 16)) {
+						var Magic = Reader.ReadUInt32();
+						if (Magic == 0x4D525453) {
+							StreamId = Reader.ReadUInt32();
+							BytesToRead = Reader.ReadUInt32();
+						} else {
+							// On a bad magic the 16 bytes are unread and returned as a raw block
+							// with stream id 0.
+							_Stream.Seek(_Stream.Position - 16, SeekOrigin.Begin);
+						}
+					}
+				}
+			}
+			//*********************
+			Int64 BytesRemaining = _Stream.Length - _Stream.Position;
+			if (BytesRemaining < 0) BytesRemaining = 0;
+			// A length running past end of file is cut to the bytes left, so a truncated last
+			// block still reaches its handler.
+			if (BytesToRead > BytesRemaining) BytesToRead = (UInt32)BytesRemaining;
+			byte[] ReadedBytes = new byte[BytesToRead];
+			_Stream.Read(ReadedBytes, 0, (int)BytesToRead);
+			switch (StreamId) {
+				// Ids without a registered callback, including device and pipe detach records, are
+				// read and dropped.
+				default:
+					if (ReadedCallBacks.ContainsKey(StreamId))
+						ReadedCallBacks[StreamId].Invoke(this, ReadedBytes);
+					break;
+				case 0xFFFFFFFD: {
+						using (var Reader = new FastByteReader(ReadedBytes)) { 
+							UInt32 pipeid = Reader.ReadUInt32();
+							// The name is one length byte then that many ASCII characters,
+							// matching WriteStringAsciiSize08.
+							string name = Reader.ReadStringAscii(Reader.ReadByte());
+							if (PipeAttached != null) PipeAttached(pipeid, name);
+							break;
+						}
+					}
+			}
+		}
+		//*************************************************************************************************
+	}
+}

@@ -1,0 +1,11 @@
+namespace Sensors
+{
+	public interface ISDataGyroscope
+	{
+		double GyroX { get; }
+
+		double GyroY { get; }
+
+		double GyroZ { get; }
+	}
+}

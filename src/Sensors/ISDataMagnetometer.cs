@@ -1,0 +1,11 @@
+namespace Sensors
+{
+	public interface ISDataMagnetometer
+	{
+		double MagX { get; }
+
+		double MagY { get; }
+
+		double MagZ { get; }
+	}
+}
