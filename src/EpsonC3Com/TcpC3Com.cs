@@ -7,7 +7,6 @@ using System.Threading;
 using System.Timers;
 using System.Globalization;
 
-using EpsonRobots;
 
 
 #endregion

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sensors.Scanners.MicroEpsilonSC2750;
 using EpsonC3Com;
-using EpsonC3Com.RobCoord;
+using static EpsonC3Com.RobCoord;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -5,7 +5,6 @@ namespace Ixvalin.Comm.Network {
 	using System.Net.Sockets;
 	using System.Threading;
 
-	using Ixvalin.Comm.Protocol.Network;
 
 	using Ixvalin.Utils.Log;
 

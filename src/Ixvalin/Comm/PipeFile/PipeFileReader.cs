@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Threading;
-using Ixvalin.Utils.Mathr;
 using Ixvalin.Utils.Streaming;
 
 namespace Ixvalin.Comm.PipeFile {
