@@ -97,6 +97,11 @@ namespace Sensors.Scanners.LMS400
             {
 
             }
+
+            public FiltersInformation Copy()
+            {
+                return (FiltersInformation)MemberwiseClone();
+            }
         }
 
         public class SensorInformation
@@ -1286,9 +1291,9 @@ namespace Sensors.Scanners.LMS400
                 val += (byte) 8;
 
             SendData("sWN FLsel +"+ val);
-            // The intended state goes into the draft. ProcessFirstMessage copies it into InfoLMS
-            // only when the FLsel write is confirmed.
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            // The intended state goes into a copy in the draft. ProcessFirstMessage copies it into
+            // InfoLMS only when the FLsel write is confirmed.
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.MedianFilterEnabled = true;
         }
 
@@ -1309,7 +1314,7 @@ namespace Sensors.Scanners.LMS400
 
             SendData("sWN FLsel +" + val);
 
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.EdgeFilterEnabled = true;
         }
 
@@ -1348,10 +1353,10 @@ namespace Sensors.Scanners.LMS400
             if (InfoLMS.Filters.MeanFilterEnabled == true)
                 val += (byte) 8;
                 
-            SendData("sWN FLrang +" + BottomLimit.ToString("N4",System.Globalization.CultureInfo.InvariantCulture) + " +" + TopLimit.ToString("N4",System.Globalization.CultureInfo.InvariantCulture));
+            SendData("sWN FLrang +" + BottomLimit.ToString("F4",System.Globalization.CultureInfo.InvariantCulture) + " +" + TopLimit.ToString("F4",System.Globalization.CultureInfo.InvariantCulture));
             SendData("sWN FLsel +" + val.ToString());
 
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.RangeFilterEnabled = true;
         }
 
@@ -1385,7 +1390,7 @@ namespace Sensors.Scanners.LMS400
 
             SendData("sWN FLsel +" + val.ToString());
 
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.MeanFilterEnabled = true;
         }
 
@@ -1405,7 +1410,7 @@ namespace Sensors.Scanners.LMS400
 
             SendData("sWN FLsel +" + val.ToString());
 
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.MedianFilterEnabled = false;
         }
 
@@ -1425,7 +1430,7 @@ namespace Sensors.Scanners.LMS400
                 val += (byte) 8;
 
             SendData("sWN FLsel +" + val.ToString());
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.EdgeFilterEnabled = false;
         }
 
@@ -1445,7 +1450,7 @@ namespace Sensors.Scanners.LMS400
                 val += (byte) 8;
 
             SendData("sWN FLsel +" + val.ToString());
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.RangeFilterEnabled = false;
         }
 
@@ -1465,7 +1470,7 @@ namespace Sensors.Scanners.LMS400
                 val += (byte) 4;
 
             SendData("sWN FLsel +" + val.ToString());
-            InfoLMSDraft.Filters = InfoLMS.Filters;
+            InfoLMSDraft.Filters = InfoLMS.Filters.Copy();
             InfoLMSDraft.Filters.MeanFilterEnabled = false;
         }
 
