@@ -405,7 +405,19 @@ namespace XNA1
 
         private Vector3 NormalOfPlane(List<List<ScanPoint>> data)
         {
-            return new Vector3(0, 0, 0);
+            // least-squares plane z = a*x + b*y + c through the non-damaged points, taken about their mean
+            List<Vector3> points = data.SelectMany(profile => profile).Where(point => !point.Damaged).Select(point => point.Point).ToList();
+            float meanX = points.Average(point => point.X), meanY = points.Average(point => point.Y), meanZ = points.Average(point => point.Z);
+            double sxx = 0, sxy = 0, syy = 0, sxz = 0, syz = 0;
+            foreach (Vector3 point in points)
+            {
+                double x = point.X - meanX, y = point.Y - meanY, z = point.Z - meanZ;
+                sxx += x * x; sxy += x * y; syy += y * y; sxz += x * z; syz += y * z;
+            }
+            double det = sxx * syy - sxy * sxy;
+            double a = (sxz * syy - syz * sxy) / det, b = (syz * sxx - sxz * sxy) / det;
+            double length = Math.Sqrt(a * a + b * b + 1);
+            return new Vector3((float)(-a / length), (float)(-b / length), (float)(1 / length));
         }
 
         private List<List<ScanPoint>> CropToLowerPlane(List<List<ScanPoint>> profiles) {
