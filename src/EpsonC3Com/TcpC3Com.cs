@@ -2,6 +2,7 @@
 
 using System;
 using System.Net.Sockets;
+using System.IO;
 using System.Text;
 using System.Threading;
 using System.Timers;
@@ -340,6 +341,8 @@ namespace EpsonC3Com {
         /// </summary>
         /// <param name="message">Zprava</param>
         private void InfoShow(string message) {
+            if (InfoMessage != MessType.None)
+                Console.WriteLine(message);
         }
 
         /// <summary>
@@ -430,7 +433,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -476,7 +479,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -511,7 +514,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -542,7 +545,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -583,7 +586,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -622,7 +625,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -657,7 +660,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -700,7 +703,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -741,7 +744,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -778,7 +781,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -824,7 +827,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -869,7 +872,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -910,7 +913,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -948,7 +951,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -985,7 +988,7 @@ namespace EpsonC3Com {
                 return true;
 
             }
-            catch (SocketException err)
+            catch (IOException err)
             {
                 SendingError(err);
                 return false;
@@ -1028,7 +1031,7 @@ namespace EpsonC3Com {
                 return true;
 
             }
-            catch (SocketException err)
+            catch (IOException err)
             {
                 SendingError(err);
                 return false;
@@ -1090,7 +1093,7 @@ namespace EpsonC3Com {
 
 
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -1138,7 +1141,7 @@ namespace EpsonC3Com {
                 return true;
 
             }
-            catch (SocketException err)
+            catch (IOException err)
             {
                 SendingError(err);
                 return false;
@@ -1166,7 +1169,7 @@ namespace EpsonC3Com {
                 string dataS = "!" + dataT + dEnd;
 
                 // inJ must hold at least six values, and only indexes 0–5 are sent. A shorter
-                // array throws IndexOutOfRangeException, which the SocketException handler does
+                // array throws IndexOutOfRangeException, which the IOException handler does
                 // not catch.
                 for(int i = 0;i < 6;i++)
                 {
@@ -1190,7 +1193,7 @@ namespace EpsonC3Com {
                 return true;
 
             }
-            catch (SocketException err)
+            catch (IOException err)
             {
                 SendingError(err);
                 return false;
@@ -1226,7 +1229,7 @@ namespace EpsonC3Com {
                 return true;
 
             }
-            catch (SocketException err)
+            catch (IOException err)
             {
                 SendingError(err);
                 return false;
@@ -1259,7 +1262,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -1290,7 +1293,7 @@ namespace EpsonC3Com {
 
                 return true;
 
-            } catch (SocketException err) {
+            } catch (IOException err) {
                 SendingError(err);
                 return false;
             }
@@ -1377,6 +1380,8 @@ namespace EpsonC3Com {
             }
             else
             {
+                if (trAliveTimer != null)
+                    trAliveTimer.Stop();
                 trAliveTimer = null;
                 TryAlive = false;
             }
@@ -1407,7 +1412,7 @@ namespace EpsonC3Com {
                 return true;
 
             }
-            catch (SocketException err)
+            catch (IOException err)
             {
                 SendingError(err);
                 return false;
@@ -1782,7 +1787,7 @@ namespace EpsonC3Com {
                         return ReceiveBlock.RecState.ValError;
                     }
 
-                } else if (SentData == "DI:") {
+                } else if (SentData == "DI") {
 
                     string num = receiveString.Replace("DI:", "");
                     num = num.TrimStart(new char[] { });
@@ -1795,7 +1800,7 @@ namespace EpsonC3Com {
                         return ReceiveBlock.RecState.ValError;
                     }
 
-                } else if (SentData == "DOR:") {
+                } else if (SentData == "DOR") {
 
                     string num = receiveString.Replace("DOR:", "");
                     num = num.TrimStart(new char[] { });
@@ -1806,7 +1811,7 @@ namespace EpsonC3Com {
                         return ReceiveBlock.RecState.ValError;
                     }
 
-                } else if (SentData == "GoM:") {
+                } else if (SentData == "GoM") {
 
                     string num = receiveString.Replace("GoM:", "");
                     num = num.TrimStart(new char[] { });
@@ -1817,7 +1822,7 @@ namespace EpsonC3Com {
                         return ReceiveBlock.RecState.ValError;
                     }
 
-                } else if (SentData == "PullM:") {
+                } else if (SentData == "PullM") {
 
                     string num = receiveString.Replace("PullM:", "");
                     num = num.TrimStart(new char[] { });
