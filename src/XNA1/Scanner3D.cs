@@ -82,8 +82,8 @@ namespace XNA1
         public event ChangedEventHandler OnPTPEnd;
 
         // TCP-IP and other constants
-        private const string SCANNER_IP          = "10.0.41.68";
-        private const string ROBOT_IP            = "10.0.41.10";
+        private static readonly string SCANNER_IP = Environment.GetEnvironmentVariable("SCANNER_IP") ?? "10.0.41.68";
+        private static readonly string ROBOT_IP   = Environment.GetEnvironmentVariable("ROBOT_IP") ?? "10.0.41.10";
         private const int    ROBOT_PORT          = 2000;
         private const float  CAL_OBJECT_STEEP    = 2;
         private readonly XYZ INIT_POSITION       = new XYZ(50, 540, 440, 0, 0, -90);
