@@ -211,10 +211,10 @@ namespace Ixvalin.Mathematics
             // A zero c2 makes this infinite, and the result becomes NaN or infinity.
             c2length = 1.0f / c2length;
             Quaternion q;
-            q.W = (c2.W * c1.W - c2.Z * c1.Z + c2.X * c1.X + c2.Y * c1.Y) * c2length;
-            q.Z = (c2.W * c1.Z + c2.Z * c1.W - c2.X * c1.Y + c2.Y * c1.X) * c2length;
-            q.X = (c2.W * c1.X - c2.Z * c1.Y - c2.X * c1.W - c2.Y * c1.Z) * c2length;
-            q.Y = (c2.W * c1.Y + c2.Z * c1.X + c2.X * c1.Z - c2.Y * c1.W) * c2length;
+            q.W = (c2.W * c1.W + c2.Z * c1.Z + c2.X * c1.X + c2.Y * c1.Y) * c2length;
+            q.Z = (c2.W * c1.Z - c2.Z * c1.W - c2.X * c1.Y + c2.Y * c1.X) * c2length;
+            q.X = (c2.W * c1.X + c2.Z * c1.Y - c2.X * c1.W - c2.Y * c1.Z) * c2length;
+            q.Y = (c2.W * c1.Y - c2.Z * c1.X + c2.X * c1.Z - c2.Y * c1.W) * c2length;
             return q;
         }
 
@@ -487,10 +487,10 @@ namespace Ixvalin.Mathematics
             float c2length = c2.W * c2.W + c2.Z * c2.Z + c2.X * c2.X + c2.Y * c2.Y;
             c2length = 1.0f / c2length;
             Quaternion q;
-            q.W = (c2.W * c1.W - c2.Z * c1.Z + c2.X * c1.X + c2.Y * c1.Y) * c2length;
-            q.Z = (c2.W * c1.Z + c2.Z * c1.W - c2.X * c1.Y + c2.Y * c1.X) * c2length;
-            q.X = (c2.W * c1.X - c2.Z * c1.Y - c2.X * c1.W - c2.Y * c1.Z) * c2length;
-            q.Y = (c2.W * c1.Y + c2.Z * c1.X + c2.X * c1.Z - c2.Y * c1.W) * c2length;
+            q.W = (c2.W * c1.W + c2.Z * c1.Z + c2.X * c1.X + c2.Y * c1.Y) * c2length;
+            q.Z = (c2.W * c1.Z - c2.Z * c1.W - c2.X * c1.Y + c2.Y * c1.X) * c2length;
+            q.X = (c2.W * c1.X + c2.Z * c1.Y - c2.X * c1.W - c2.Y * c1.Z) * c2length;
+            q.Y = (c2.W * c1.Y - c2.Z * c1.X + c2.X * c1.Z - c2.Y * c1.W) * c2length;
             return q;
         }
 

@@ -81,19 +81,19 @@ namespace Ixvalin.Comm.PipeFile {
 			byte[] ReadedBytes = new byte[BytesToRead];
 			_Stream.Read(ReadedBytes, 0, (int)BytesToRead);
 			switch (StreamId) {
-				// Ids without a registered callback, including device and pipe detach records, are
-				// read and dropped.
+				// Ids without a registered callback are read and dropped.
 				default:
 					if (ReadedCallBacks.ContainsKey(StreamId))
 						ReadedCallBacks[StreamId].Invoke(this, ReadedBytes);
 					break;
-				case 0xFFFFFFFD: {
+				case 0xFFFFFFFF: case 0xFFFFFFFE: case 0xFFFFFFFD: case 0xFFFFFFFC: {
 						using (var Reader = new FastByteReader(ReadedBytes)) { 
 							UInt32 pipeid = Reader.ReadUInt32();
 							// The name is one length byte then that many ASCII characters,
-							// matching WriteStringAsciiSize08.
-							string name = Reader.ReadStringAscii(Reader.ReadByte());
-							if (PipeAttached != null) PipeAttached(pipeid, name);
+							// matching WriteStringAsciiSize08; a pipe detach carries none.
+							string name = Reader.Remaining > 0 ? Reader.ReadStringAscii(Reader.ReadByte()) : null;
+							var ev = StreamId == 0xFFFFFFFF ? DeviceAttached : StreamId == 0xFFFFFFFE ? DeviceDetached : StreamId == 0xFFFFFFFD ? PipeAttached : PipeDetached;
+							if (ev != null) ev(pipeid, name);
 							break;
 						}
 					}

@@ -127,8 +127,9 @@ namespace Ixvalin.Utils.Log
 
 
       _Write(prepend, text);
+      if (LastMessage != text)
+        LastMessageCount = 0;
       LastMessage = text;
-      LastMessageCount = 0;
     }
 
     public static void Flush()

@@ -44,14 +44,14 @@ namespace Ixvalin.Utils.Streaming
 		{
 			_Length = count;
 			_Base = (byte*)Marshal.AllocHGlobal(_Length);
-			UnsafeNativeMethods.CopyMemory((IntPtr)_Base, (IntPtr)((int)buf + index), _Length);
+			UnsafeNativeMethods.CopyMemory((IntPtr)_Base, buf + index, _Length);
 			_Ptr = _Base;
 		}
 
 		public void Append(byte[] array)
 		{
 			byte* tempBase = (byte*)Marshal.AllocHGlobal(_Length + array.Length);
-			byte* tempPtr = (byte*)((int)tempBase + (int)(_Ptr - _Base));
+			byte* tempPtr = tempBase + (_Ptr - _Base);
 			UnsafeNativeMethods.CopyMemory((IntPtr)tempBase, (IntPtr)_Base, _Length);
 			Marshal.Copy(array, 0, (IntPtr)(tempBase + _Length), array.Length);
 			Marshal.FreeHGlobal((IntPtr)_Base);
@@ -358,7 +358,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public byte[] ReadArrayByteSize16()
 		{
-			int sz = ReadInt16();
+			int sz = ReadUInt16();
 			EnsureAvailable(sz);
 			byte[] array = new byte[sz];
 			Marshal.Copy((IntPtr)_Ptr, array, 0, sz);
@@ -391,7 +391,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public ushort[] ReadArrayUInt16Size16()
 		{
-			int sz = ReadInt16();
+			int sz = ReadUInt16();
 			EnsureAvailable((long)sz * sizeof(ushort));
 			ushort[] array = new ushort[sz];
 			for (int i = 0; i < sz; ++i)
@@ -424,7 +424,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public uint[] ReadArrayUInt32Size16()
 		{
-			int sz = ReadInt16();
+			int sz = ReadUInt16();
 			EnsureAvailable((long)sz * sizeof(uint));
 			uint[] array = new uint[sz];
 			for (int i = 0; i < sz; ++i)
