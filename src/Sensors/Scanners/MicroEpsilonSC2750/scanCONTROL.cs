@@ -1863,7 +1863,7 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
                 return x;
             }
             #region other interfaces: plain numbers
-            else return Array.ConvertAll<UInt32, String>(pInterfaces, (new System.Converter<UInt32, String>(delegate(UInt32 intParameter) { return intParameter.ToString(); })));
+            else return Array.ConvertAll<UInt32, String>(pInterfaces.Take(returnVal).ToArray(), (new System.Converter<UInt32, String>(delegate(UInt32 intParameter) { return intParameter.ToString(); })));
             #endregion
         }
         #endregion
