@@ -10,7 +10,7 @@ namespace Microsoft.Xna.Framework
 {
     public class Game
     {
-        readonly Form form = new Form();
+        readonly Form form = new GameForm();
         internal GraphicsDeviceManager graphics;
 
         public Game()
@@ -58,6 +58,13 @@ namespace Microsoft.Xna.Framework
         protected virtual void UnloadContent() { }
         protected virtual void Update(GameTime gameTime) { }
         protected virtual void Draw(GameTime gameTime) { }
+    }
+
+    class GameForm : Form
+    {
+        // Mono raises VisibleChanged before it maps the window, so a handler that hides the window
+        // would be undone by the mapping; the event is raised once the change is done.
+        protected override void OnVisibleChanged(EventArgs e) => BeginInvoke((Action)(() => base.OnVisibleChanged(e)));
     }
 
     public class GameWindow

@@ -27,13 +27,14 @@ namespace Microsoft.Xna.Framework.Input
 
     public static class Keyboard
     {
-        public static KeyboardState GetState() => new KeyboardState(InputFilter.Down.ToArray());
+        public static KeyboardState GetState() => new KeyboardState(InputFilter.Down.Values.Distinct().ToArray());
     }
 
     // Sees every message of the program's message loop: tracks the keys held and the wheel turned.
     internal class InputFilter : IMessageFilter
     {
-        internal static readonly HashSet<Keys> Down = new HashSet<Keys>();
+        // keyed by scan code: Mono may report a numeric keypad key's release under another code (VK_PRIOR or 0 for NumPad9)
+        internal static readonly Dictionary<int, Keys> Down = new Dictionary<int, Keys>();
         internal static int Wheel;
 
         internal static void Listen() => Application.AddMessageFilter(new InputFilter());
@@ -45,8 +46,9 @@ namespace Microsoft.Xna.Framework.Input
             if (m.Msg != WM_KEYDOWN && m.Msg != WM_KEYUP && m.Msg != WM_SYSKEYDOWN && m.Msg != WM_SYSKEYUP) return false;
             int code = (int)m.WParam & 0xFF;
             Keys key = code == 0x10 ? Keys.LeftShift : code == 0x11 ? Keys.LeftControl : code == 0x12 ? Keys.LeftAlt : (Keys)code;
-            if (m.Msg == WM_KEYDOWN || m.Msg == WM_SYSKEYDOWN) Down.Add(key);
-            else Down.Remove(key);
+            int scanCode = (int)((long)m.LParam >> 16) & 0xFF;
+            if (m.Msg == WM_KEYDOWN || m.Msg == WM_SYSKEYDOWN) Down[scanCode] = key;
+            else Down.Remove(scanCode);
             return false;
         }
     }
