@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using EpsonC3Com;
 using XNA1;
 using Xunit;
@@ -168,7 +170,7 @@ public class EpsonC3ComTests : IDisposable
         Assert.True(dataRead.Wait(20000));
         Assert.Equal(ReceiveBlock.RecState.Timeout, com.RecBlock.State);
         Assert.False(com.Connected);
-        Assert.True(closed);
+        Assert.True(SpinWait.SpinUntil(() => closed, 20000));
     }
 
     [Fact]
@@ -230,7 +232,7 @@ public class EpsonC3ComTests : IDisposable
         listener = new TcpListener(IPAddress.Loopback, 2000);
         listener.Start();
         var frames = new List<string>();
-        var robot = new Thread(() => {
+        Task.Run(() => {
             using (var client = listener.AcceptTcpClient()) {
                 var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
                 string name, pose = "";
@@ -245,14 +247,18 @@ public class EpsonC3ComTests : IDisposable
                     client.GetStream().Write(data, 0, data.Length);
                 }
             }
-        }) { IsBackground = true };
-        robot.Start();
+        });
 
         var scanner = new Scanner3D();
         var ended = new ManualResetEventSlim();
         scanner.OnPTPEnd += (s, e) => ended.Set();
         string file = Path.GetTempFileName();
         File.WriteAllText(file, "10 500 300 0 0 -90 False\n20.5 510 310 5 0 -90 True\n30 520 320 0 -5 -85 False\n");
+        // Another test may have set up Scanner3D's addresses before this process had ROBOT_IP.
+        foreach (string name in new[] { "ROBOT_IP", "SCANNER_IP" }) {
+            var field = typeof(Scanner3D).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+            if ((string)field.GetValue(null) != "127.0.0.1") field.SetValue(null, "127.0.0.1");
+        }
         try {
             scanner.Initialize();
             Assert.True(SpinWait.SpinUntil(() => scanner.W == -90, 20000));   // initial pose read back
