@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace EpsonRobot
 {
@@ -61,6 +62,9 @@ namespace EpsonRobot
                 } catch (Exception) {
                     reply = "E_2";
                 }
+                // A short pause, as a controller takes to act: TcpC3Com arms its reply timer only after
+                // it has started the read, and a reply landing in between races with it.
+                Thread.Sleep(50);
                 byte[] data = Encoding.ASCII.GetBytes("<" + reply + "\n");
                 stream.Write(data, 0, data.Length);
             }
