@@ -243,7 +243,6 @@ public class EpsonC3ComTests : IDisposable
                         lock (frames) frames.Add(name + " " + args);
                         if (name == "Go") pose = args;
                     }
-                    Thread.Sleep(50);   // as the stand-in: TcpC3Com arms its reply timer after starting the read
                     byte[] data = Encoding.ASCII.GetBytes("<" + name + (name == "CurPosP" ? ": " + pose : "") + "\n");
                     client.GetStream().Write(data, 0, data.Length);
                 }

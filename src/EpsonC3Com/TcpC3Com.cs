@@ -1497,12 +1497,6 @@ namespace EpsonC3Com {
                 if (SentData == "L")
                     nValidatedTransp = true;
 
-                //pro pripad, ze by byl kratky a nevznikla nejaka chyba - precita to i opozdene
-                RecBlock.asyncResult = streamInst.BeginRead(
-                    RecBlock.ReadBuffer,0 ,RecBlock.ReadBuffer.Length
-                    , new AsyncCallback(ReadCallback), null );
-
-
                 // A reply has a deadline only when GetTimeout is set. Without it, a reply that
                 // never comes leaves State at Waiting and the keep-alive paused.
                 if (GetTimeout) {
@@ -1535,6 +1529,13 @@ namespace EpsonC3Com {
                 // after a parsed reply when TryAlive is set. After a timeout it stays stopped.
                 if (trAliveTimer != null)
                     trAliveTimer.Stop();
+
+                // The read starts only after both timers are set, so even an instant reply finds
+                // the reply timer armed and the keep-alive paused.
+                //pro pripad, ze by byl kratky a nevznikla nejaka chyba - precita to i opozdene
+                RecBlock.asyncResult = streamInst.BeginRead(
+                    RecBlock.ReadBuffer,0 ,RecBlock.ReadBuffer.Length
+                    , new AsyncCallback(ReadCallback), null );
 
                 return returnData;
 
@@ -1610,7 +1611,7 @@ namespace EpsonC3Com {
 
 
                     }
-                    catch (SocketException err)
+                    catch (IOException err)
                     {
                         ErrorShow("Error during recieving: " + err.Message);
                         Close();

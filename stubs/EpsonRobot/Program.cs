@@ -62,9 +62,6 @@ namespace EpsonRobot
                 } catch (Exception) {
                     reply = "E_2";
                 }
-                // A short pause, as a controller takes to act: TcpC3Com arms its reply timer only after
-                // it has started the read, and a reply landing in between races with it.
-                Thread.Sleep(50);
                 byte[] data = Encoding.ASCII.GetBytes("<" + reply + "\n");
                 stream.Write(data, 0, data.Length);
             }
