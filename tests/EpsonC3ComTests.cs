@@ -13,6 +13,7 @@ using XNA1;
 using Xunit;
 using static EpsonC3Com.TcpC3Com;
 
+[Collection("Robot port")]
 public class EpsonC3ComTests : IDisposable
 {
     readonly SynchronizationContext oldContext = SynchronizationContext.Current;
@@ -227,51 +228,26 @@ public class EpsonC3ComTests : IDisposable
     [Fact]
     public void GoPTP_GoodFile_RunsEveryPointThroughTheRobot_AndRefusesAnotherMeanwhile()
     {
-        // The robot end of the link, on the port Scanner3D uses: it answers Go with "<Go" and
-        // CurPosP with the pose of the last Go.
-        listener = new TcpListener(IPAddress.Loopback, 2000);
-        listener.Start();
-        var frames = new List<string>();
-        Task.Run(() => {
-            using (var client = listener.AcceptTcpClient()) {
-                var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
-                string name, pose = "";
-                while ((name = reader.ReadLine()) != null) {
-                    name = name.Substring(1);
-                    if (name != "Init" && name != "CurPosP") {
-                        string args = reader.ReadLine();
-                        lock (frames) frames.Add(name + " " + args);
-                        if (name == "Go") pose = args;
-                    }
-                    byte[] data = Encoding.ASCII.GetBytes("<" + name + (name == "CurPosP" ? ": " + pose : "") + "\n");
-                    client.GetStream().Write(data, 0, data.Length);
-                }
+        using (var robot = new RobotPeer()) {
+            var scanner = new Scanner3D();
+            var ended = new ManualResetEventSlim();
+            scanner.OnPTPEnd += (s, e) => ended.Set();
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "10 500 300 0 0 -90 False\n20.5 510 310 5 0 -90 True\n30 520 320 0 -5 -85 False\n");
+            try {
+                scanner.Initialize();
+                Assert.True(SpinWait.SpinUntil(() => scanner.W == -90, 20000));   // initial pose read back
+                Assert.True(scanner.GoPTP(file));
+                Assert.False(scanner.GoPTP(new List<Scanner3D.TrajectoryPoint> { new Scanner3D.TrajectoryPoint(1, 2, 3) }));
+                Assert.True(ended.Wait(20000));
+                Assert.True(SpinWait.SpinUntil(() => scanner.X == 30, 20000));
+                Assert.Equal(new[] { "ToolS 1 0.5 43 25.5 0 0.5 0.5", "Tool 1", "Go 50 540 440 0 0 -90",
+                    "Go 10 500 300 0 0 -90", "Go 20.5 510 310 5 0 -90", "Go 30 520 320 0 -5 -85" }, robot.Frames);
+                Assert.Equal(new float[] { 30, 520, 320, 0, -5, -85 }, new[] { scanner.X, scanner.Y, scanner.Z, scanner.U, scanner.V, scanner.W });
+                Assert.Single(scanner.Memory);
+            } finally {
+                scanner.Terminate();
             }
-        });
-
-        var scanner = new Scanner3D();
-        var ended = new ManualResetEventSlim();
-        scanner.OnPTPEnd += (s, e) => ended.Set();
-        string file = Path.GetTempFileName();
-        File.WriteAllText(file, "10 500 300 0 0 -90 False\n20.5 510 310 5 0 -90 True\n30 520 320 0 -5 -85 False\n");
-        // Another test may have set up Scanner3D's addresses before this process had ROBOT_IP.
-        foreach (string name in new[] { "ROBOT_IP", "SCANNER_IP" }) {
-            var field = typeof(Scanner3D).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-            if ((string)field.GetValue(null) != "127.0.0.1") field.SetValue(null, "127.0.0.1");
-        }
-        try {
-            scanner.Initialize();
-            Assert.True(SpinWait.SpinUntil(() => scanner.W == -90, 20000));   // initial pose read back
-            Assert.True(scanner.GoPTP(file));
-            Assert.False(scanner.GoPTP(new List<Scanner3D.TrajectoryPoint> { new Scanner3D.TrajectoryPoint(1, 2, 3) }));
-            Assert.True(ended.Wait(20000));
-            Assert.True(SpinWait.SpinUntil(() => scanner.X == 30, 20000));
-            Assert.Equal(new[] { "ToolS 1 0.5 43 25.5 0 0.5 0.5", "Tool 1", "Go 50 540 440 0 0 -90",
-                "Go 10 500 300 0 0 -90", "Go 20.5 510 310 5 0 -90", "Go 30 520 320 0 -5 -85" }, frames);
-            Assert.Equal(new float[] { 30, 520, 320, 0, -5, -85 }, new[] { scanner.X, scanner.Y, scanner.Z, scanner.U, scanner.V, scanner.W });
-            Assert.Single(scanner.Memory);
-        } finally {
-            scanner.Terminate();
         }
     }
 }
