@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Microsoft.Xna.Framework.Input
@@ -27,7 +28,11 @@ namespace Microsoft.Xna.Framework.Input
 
     public static class Keyboard
     {
-        public static KeyboardState GetState() => new KeyboardState(InputFilter.Down.Values.Distinct().ToArray());
+        public static KeyboardState GetState()
+        {
+            InputFilter.DropReleased();
+            return new KeyboardState(InputFilter.Down.Values.Distinct().ToArray());
+        }
     }
 
     // Sees every message of the program's message loop: tracks the keys held and the wheel turned.
@@ -38,6 +43,42 @@ namespace Microsoft.Xna.Framework.Input
         internal static int Wheel;
 
         internal static void Listen() => Application.AddMessageFilter(new InputFilter());
+
+        // A release that reaches no window of the program, such as that of the key which closed a
+        // dialog, sends no message: the X server's key map tells which held keys are really up.
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern int XQueryKeymap(IntPtr display, byte[] keys);
+        [DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        static IntPtr display = Environment.OSVersion.Platform == PlatformID.Unix ? XOpenDisplay(IntPtr.Zero) : IntPtr.Zero;
+
+        static int[] Keysyms(Keys key)
+        {
+            switch (key)
+            {
+                case Keys.LeftShift: return new[] { 0xFFE1, 0xFFE2 };
+                case Keys.LeftControl: return new[] { 0xFFE3, 0xFFE4 };
+                case Keys.LeftAlt: return new[] { 0xFFE9, 0xFFEA };
+                case Keys.Back: case Keys.Enter: return new[] { 0xFF00 + (int)key };
+                case Keys.Delete: return new[] { 0xFFFF };
+            }
+            if (key >= Keys.Left && key <= Keys.Down) return new[] { 0xFF51 + key - Keys.Left };
+            if (key >= Keys.A && key <= Keys.Z) return new[] { 'a' + key - Keys.A };
+            if (key >= Keys.NumPad1 && key <= Keys.NumPad9) return new[] { 0xFFB1 + key - Keys.NumPad1 };
+            if (key >= Keys.F1 && key <= Keys.F12) return new[] { 0xFFBE + key - Keys.F1 };
+            return new int[0];
+        }
+
+        internal static void DropReleased()
+        {
+            if (display == IntPtr.Zero) return;
+            var map = new byte[32];
+            XQueryKeymap(display, map);
+            foreach (var held in Down.ToList())
+            {
+                var codes = Keysyms(held.Value).Select(sym => (int)XKeysymToKeycode(display, (IntPtr)sym)).Where(code => code != 0).ToList();
+                if (codes.Count > 0 && !codes.Any(code => (map[code / 8] & (1 << (code % 8))) != 0)) Down.Remove(held.Key);
+            }
+        }
 
         public bool PreFilterMessage(ref Message m)
         {
