@@ -1611,7 +1611,7 @@ namespace EpsonC3Com {
 
 
                     }
-                    catch (IOException err)
+                    catch (Exception err) when (err is IOException || err is ObjectDisposedException)
                     {
                         ErrorShow("Error during recieving: " + err.Message);
                         Close();
