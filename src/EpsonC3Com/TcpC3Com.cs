@@ -1498,7 +1498,10 @@ namespace EpsonC3Com {
                     nValidatedTransp = true;
 
                 // A reply has a deadline only when GetTimeout is set. Without it, a reply that
-                // never comes leaves State at Waiting and the keep-alive paused.
+                // never comes leaves State at Waiting and the keep-alive paused. The timer is set
+                // under the lock under which a pending exchange's reply or timeout stops it, since
+                // a command may be sent before the previous reply has come.
+                lock (RecBlock.lockObj)
                 if (GetTimeout) {
 
                     // The timer is created once and reused. Only its interval switches between the
