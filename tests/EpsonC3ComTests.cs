@@ -194,6 +194,34 @@ public class EpsonC3ComTests : IDisposable
         Assert.Equal(0, peer.Available);
     }
 
+    [Fact]
+    public void CommandSentWhileKeepAliveProbeIsPending_TakesItsOwnReply()
+    {
+        Connect(c => { c.TryAlive = true; c.TryAliveVal = 200; });
+        Assert.Equal("!L\n", Frame(1));
+        Assert.True(SpinWait.SpinUntil(() => com.SentData == "L" && com.RecBlock.State == ReceiveBlock.RecState.Waiting, 20000));
+        com.TryAliveSet(false, 0);   // no later probe
+        Assert.True(com.SendHome());
+        Assert.Equal("!Home\n", Frame(1));
+        Thread.Sleep(300);   // the command's read is set up before the probe's reply comes
+        Reply("<L");
+        Thread.Sleep(300);   // the probe's read takes its reply alone
+        Reply("<Home");
+        Assert.True(dataRead.Wait(20000));
+        Assert.Equal(ReceiveBlock.RecState.ValOK, com.RecBlock.State);
+        Assert.Equal("<Home", com.RecBlock.ReceiveData);
+    }
+
+    [Fact]
+    public void CoordCheck_TakesTheBoundsAsValid_AndNormalizesOutOfBoundsToThem()
+    {
+        Assert.True(new RobCoord.XYZ().CheckCoord(false));   // y and z default to their lower bounds
+        var p = new RobCoord.XYZ(0, 500, 0);
+        Assert.False(p.CheckCoord(true));
+        Assert.Equal(200, p.y.Real);
+        Assert.True(p.CheckCoord(false));
+    }
+
     [Theory]
     [InlineData(MessType.Console, true)]
     [InlineData(MessType.None, false)]

@@ -51,7 +51,7 @@ namespace EpsonC3Com
 
 			public bool Check(bool normalize)
 			{
-				if ((val <= min) | (val >= max))
+				if ((val < min) | (val > max))
 				{
 					if (normalize)
 						val = norm;

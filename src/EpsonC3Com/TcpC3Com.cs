@@ -1438,6 +1438,10 @@ namespace EpsonC3Com {
         private void trAliveTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             //Odeslani v promene
+            // A link the socket reports down is closed, so the socket is released and
+            // ClosingConnection is raised.
+            if (!clientInst.Connected)
+                Close();
             Connected = clientInst.Connected;
 
             //Zda je se pocita o spojeni
@@ -1607,7 +1611,10 @@ namespace EpsonC3Com {
                         {
                             //R přece neprijde... zadost funkci pocka s odeslanim
                             //Tento krok se prečkß a spad· se na zaslanν prvnφ odpovφdi kterß probφhß
-
+                            // The stale L completion leaves the reply timer and the exchange to
+                            // the command's own read.
+                            nValidatedTransp = false;
+                            return;
                         }else if (streamInst != null)
                             //Delka odpovedi
                             RecBlock.ReceiveLength = streamInst.EndRead(ar);
