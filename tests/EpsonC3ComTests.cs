@@ -254,6 +254,18 @@ public class EpsonC3ComTests : IDisposable
     }
 
     [Fact]
+    public void GoPTP_EmptyFile_EndsAtOnce_AndLeavesTheNextRunFree()
+    {
+        var scanner = new Scanner3D();
+        int ended = 0;
+        scanner.OnPTPEnd += (s, e) => ended++;
+        string file = Path.GetTempFileName();
+        Assert.True(scanner.GoPTP(file));
+        Assert.True(scanner.GoPTP(file));
+        Assert.Equal(2, ended);
+    }
+
+    [Fact]
     public void GoPTP_GoodFile_RunsEveryPointThroughTheRobot_AndRefusesAnotherMeanwhile()
     {
         using (var robot = new RobotPeer()) {

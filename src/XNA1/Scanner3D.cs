@@ -224,6 +224,7 @@ namespace XNA1
                 if (arr.Length != 7)
                 {
                     Debug.WriteLine("3D Scanner: PTP list error, wrong file structure.");
+                    file.Close();
                     return false;
                 }
 
@@ -382,9 +383,13 @@ namespace XNA1
 
         private void PTPGoToNextPoint()
         {
-            // An empty list returns without finishing. The caller sets PTPrunning before this
-            // call, so an empty list passed to GoPTP leaves it set and blocks later PTP runs.
-            if (PTPtrajectory.Count <= 0) return;
+            // An empty list, as an empty PTP file gives, finishes the run at once.
+            if (PTPtrajectory.Count <= 0)
+            {
+                PTPrunning = false;
+                if (OnPTPEnd != null) OnPTPEnd(this, EventArgs.Empty);
+                return;
+            }
 
             // The profile is captured at the pose just reached, before the next move. So
             // saveBeforeMove on point k stores the profile taken at point k-1's position, and on
