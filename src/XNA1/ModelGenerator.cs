@@ -530,11 +530,11 @@ namespace XNA1
                         modelOffsetZ -= 0.25f * (mouseState.Y - lastMouseState.Y);
                     }
                     //otherwise -> rotate model
-                    else
+                    else if (modelScale > 0)
                     {
                         // Rotation speed is divided by the zoom so that one pixel of drag turns
-                        // the view less when zoomed in. When modelScale is 0, which the clamps
-                        // allow, this becomes infinite and the angles become NaN or infinite.
+                        // the view less when zoomed in. At modelScale 0, which the clamps allow,
+                        // nothing is shown and a drag turns nothing.
                         modelAngleZ += 0.005f / modelScale * (mouseState.X - lastMouseState.X);
                         modelAngleX += 0.005f / modelScale * (mouseState.Y - lastMouseState.Y);
                     }
