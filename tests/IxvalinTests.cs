@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Ixvalin.Comm;
 using Ixvalin.Comm.Network;
 using Ixvalin.Comm.PipeFile;
@@ -172,6 +174,63 @@ namespace Tests
             }
             File.Delete(file);
             Assert.Equal(new[] { "device+ dev", "pipe+ 0a", "pipe+ 1b", "0: 1", "1: 2,3", "pipe- 0", "1: 4", "device- dev" }, log);
+        }
+
+        [Fact]
+        public void ReaderReplaysACaptureTheWriterStillHolds()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat");
+            var w = new PipeFileWriter(file);
+            w.DeviceAttach("dev");
+            var log = new List<string>();
+            using (var r = new PipeFileReader(file))
+            {
+                r.DeviceAttached += (id, n) => log.Add("device+ " + n);
+                r._ReceiveThread();
+            }
+            w.DeviceDetach("dev");
+            File.Delete(file);
+            Assert.Equal(new[] { "device+ dev" }, log);
+        }
+
+        [Fact]
+        public void WritersLeftUndisposedAreFinalizedQuietly()
+        {
+            string file = Path.GetTempFileName();
+            Assert.Throws<IOException>(() => new PipeFileWriter(file));
+            File.Delete(file);
+            new Action(() => new PipeFileWriter(file).DeviceAttach("dev"))();
+            // Without the mends the finalizers' exceptions end the whole test process.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void DisposingTheReaderWaitsForItsThread()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat");
+            using (var w = new PipeFileWriter(file))
+            {
+                IPipe p = w.PipeAttach("p");
+                w.Enable();
+                p.Write(new byte[] { 1 });
+                p.Write(new byte[] { 2 });
+            }
+            var inside = new ManualResetEventSlim();
+            var go = new ManualResetEventSlim();
+            var r = new PipeFileReader(file);
+            r.ReadedCallBacks[0] = (s, d) => { inside.Set(); go.Wait(); };
+            r.Open();
+            inside.Wait();
+            var disposing = new Thread(r.Dispose);
+            disposing.Start();
+            disposing.Join(200); // lets a Dispose that does not wait close the file under the thread
+            // Without the mend the thread now reads the closed file, and its exception ends the
+            // whole test process.
+            go.Set();
+            disposing.Join();
+            File.Delete(file);
         }
 
         [Fact]

@@ -19,10 +19,10 @@ namespace Ixvalin.Comm.PipeFile {
 		//***********************************
 		public PipeFileReader(string filename) {
 			_FileName = filename;
-			_Stream = new FileStream(filename, FileMode.Open);
+			_Stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 		}
 		//***********************************
-		public void Dispose() { _Stream.Close(); _Stream.Dispose(); }
+		public void Dispose() { Close(); if (_RecvThread != null && _RecvThread != Thread.CurrentThread) _RecvThread.Join(); _Stream.Close(); _Stream.Dispose(); }
 		//***********************************
 		public void Close() { _Closed = true;  }
 		public void Open() {
@@ -56,9 +56,8 @@ namespace Ixvalin.Comm.PipeFile {
 			UInt32 BytesToRead = Math.Min(0 + 16 + 1190, (uint)(_Stream.Length - _Stream.Position));
 
 			{
-				// Needs more than 16 bytes left, so a trailing header with an empty payload is
-				// read as raw data instead.
-				if (BytesToRead > 16) {
+				// A trailing header with an empty payload leaves exactly 16 bytes.
+				if (BytesToRead >= 16) {
 					using (var Reader = new FastByteReader(_Stream, 16)) {
 						var Magic = Reader.ReadUInt32();
 						if (Magic == 0x4D525453) {

@@ -38,15 +38,17 @@ namespace Ixvalin.Comm.PipeFile {
 		//*************************************************************************************************
 		Boolean _Dispose() {
 			lock (this) {
-				if (_Disposed) return false;
+				// A constructor that threw leaves no stream, and a writer that was never disposed may
+				// find its stream already finalized when its own finalizer runs.
+				if (_Disposed || _Stream == null || !_Stream.CanWrite) return false;
 				Ixvalin.Utils.Log.Logger.Log("SAVER: Shutting down '" + FileName + "'");
 				_Stream.Flush();
 				_Stream.Close();
 				_Stream.Dispose();
+				// Set inside the lock, so a racing write or second dispose never sees the closed stream.
+				_Disposed = true;
 			}
-			// Set outside the lock, so a writer racing with disposal can still see false briefly;
-			// _WriteStream rechecks inside the lock.
-			return _Disposed = true;
+			return true;
 		}
 
 		//*************************************************************************************************
@@ -88,9 +90,9 @@ namespace Ixvalin.Comm.PipeFile {
 
 			// Indices are never reused: detached slots stay as null, so Count keeps growing and
 			// old ids stay unique in the file.
-			var SP = new SaverPipe(this, (UInt32)_Pipes.Count);
+			SaverPipe SP;
+			lock (this) _Pipes.Add(SP = new SaverPipe(this, (UInt32)_Pipes.Count));
 			Ixvalin.Utils.Log.Logger.Log("SAVER: Attaching pipe #" + SP.pipeIndex.ToString(CultureInfo.InvariantCulture) + " to '" + pipeName + "'");
-			lock (this) _Pipes.Add(SP);
 			using (FastByteWriter FBW = new FastByteWriter(1024)) {
 				FBW.WriteUInt32(SP.pipeIndex);
 				FBW.WriteStringAsciiSize08(pipeName);
@@ -119,6 +121,8 @@ namespace Ixvalin.Comm.PipeFile {
 				// writing a second detach.
 				_Pipes[(int)pipeId] = null;
 			};
+			// A concurrent Close of the same pipe that nulled the slot first has written the detach.
+			if (SP == null) return;
 
 			using (FastByteWriter FBW = new FastByteWriter(1024)) {
 				FBW.WriteUInt32(SP.pipeIndex);
