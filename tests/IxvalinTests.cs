@@ -35,6 +35,9 @@ namespace Tests
                 Assert.Equal(4, r.Position);
                 Assert.Equal(new byte[] { 5, 6, 7, 8, 9, 10, 11, 12 }, r.ReadArrayByte(8));
                 Assert.Throws<EndOfStreamException>(() => r.ReadArrayByte(1));
+                // A stream holding fewer bytes than asked appends only those.
+                r.Append(new MemoryStream(new byte[] { 13 }), 4);
+                Assert.Equal(new object[] { 1L, (byte)13 }, new object[] { r.Remaining, r.ReadByte() });
             }
             Marshal.FreeHGlobal(mem);
             // A stream shorter than asked gives a reader of what it held.
@@ -65,6 +68,8 @@ namespace Tests
                 P(w => w.WriteSingle(1.5f), r => r.ReadSingle(), 1.5f),
                 P(w => w.WriteDouble(-2.25), r => r.ReadDouble(), -2.25),
                 P(w => w.Write<short>(-2), r => r.ReadInt16(), (short)-2),
+                P(w => w.Write<long>(-3), r => r.ReadInt64(), -3L),
+                P(w => w.Write<double>(0.75), r => r.ReadDouble(), 0.75),
                 P(w => w.WriteArrayByte(new byte[] { 1, 2 }), r => r.ReadArrayByte(2), new byte[] { 1, 2 }),
                 P(w => w.WriteArrayUInt16(u16), r => r.ReadArrayUInt16(40000), u16),
                 P(w => w.WriteArrayInt16(new short[] { -1, 2 }), r => r.ReadArrayInt16(2), new short[] { -1, 2 }),
@@ -81,6 +86,7 @@ namespace Tests
                 P(w => w.WriteArrayUInt32Size16(u32), r => r.ReadArrayUInt32Size16(), u32),
                 P(w => w.WriteArrayUInt32Size32(u32), r => r.ReadArrayUInt32Size32(), u32),
                 P(w => w.WriteStringAscii("abc"), r => r.ReadStringAsciiz(), "abc"),
+                P(w => w.WriteStringAscii(""), r => r.ReadStringAsciiz(), ""),
                 P(w => w.WriteStringAsciiSize08("abc"), r => r.ReadStringAsciiSize08(), "abc"),
                 P(w => w.WriteStringAsciiSize16(""), r => r.ReadStringAsciiSize16(), ""),
                 P(w => w.WriteStringAsciiSize32("abc"), r => r.ReadStringAsciiSize32(), "abc"),

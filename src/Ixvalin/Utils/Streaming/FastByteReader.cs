@@ -63,7 +63,7 @@ namespace Ixvalin.Utils.Streaming
 		public void Append(System.IO.Stream stm, int count)
 		{
 			byte[] buf = new byte[count];
-			stm.Read(buf, 0, count);
+			Array.Resize(ref buf, stm.Read(buf, 0, count));
 			Append(buf);
 		}
 

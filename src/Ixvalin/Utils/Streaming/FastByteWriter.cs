@@ -251,9 +251,8 @@ namespace Ixvalin.Utils.Streaming
         {
             if (String.IsNullOrEmpty(str))
             {
-                // An empty or null string writes two zero bytes. The non-empty path ends with a
-                // single terminator byte, so the two cases differ in width.
-                WriteUInt16(0x00);
+                // An empty or null string writes only the single zero terminator.
+                WriteByte(0x00);
             }
             else
             {
@@ -455,8 +454,8 @@ namespace Ixvalin.Utils.Streaming
         [Obsolete("Pomala funkce")]
         public void Write<T>(T value)
         {
-            // The dispatch goes by the declared type T. Types not listed, such as Int64, Double,
-            // Boolean or String, fall through and write nothing. Each call boxes the value once.
+            // The dispatch goes by the declared type T. Types not listed, such as Boolean or
+            // String, fall through and write nothing. Each call boxes the value once.
             switch (Type.GetTypeCode(typeof(T)))
             {
                 case TypeCode.UInt32: WriteUInt32((UInt32)(Object)value); break;
@@ -466,6 +465,9 @@ namespace Ixvalin.Utils.Streaming
                 case TypeCode.Byte: WriteByte((Byte)(Object)value); break;
                 case TypeCode.SByte: WriteSByte((SByte)(Object)value); break;
                 case TypeCode.Single: WriteSingle((Single)(Object)value); break;
+                case TypeCode.UInt64: WriteUInt64((UInt64)(Object)value); break;
+                case TypeCode.Int64: WriteInt64((Int64)(Object)value); break;
+                case TypeCode.Double: WriteDouble((Double)(Object)value); break;
             }
         }
     }
