@@ -151,6 +151,17 @@ namespace Tests
             Float3 c = Quaternion.Transform(new Float3(1, 2, 3), z90 * x90); // the left factor turns first
             var got = new[] { v, t, c }.SelectMany(f => new[] { f.X, f.Y, f.Z }).Select(f => (float)Math.Round(f, 5));
             Assert.Equal(new[] { -2f, 1, 3, -2, -3, 1, -2, -3, 1 }, got);
+            // The turn from one vector to another does not depend on their lengths.
+            AssertNear(Quaternion.FromRotationAxis(Float3.DirZ, (float)Math.PI / 2), Quaternion.VectorDiff(new Float3(2, 0, 0), new Float3(0, 2, 0)));
+        }
+
+        [Fact]
+        public void Float3ParsesWhatItsToStringWrites()
+        {
+            var f = new Float3(-1.5f, 2.25f, 300);
+            Assert.Equal(f, Float3.Parse(f.ToString()));
+            Assert.Equal(f, Float3.Parse(f.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture));
+            Assert.Equal(new Float3(1, -2, 3), Float3.Parse(new Int3(1, -2, 3).ToString()));
         }
 
         [Fact]

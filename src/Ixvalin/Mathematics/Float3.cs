@@ -116,13 +116,13 @@ namespace Ixvalin.Mathematics
         }
 
         /// <summary>
-        /// The first and last characters are dropped unchecked, so the input must be wrapped, e.g.
-        /// "[1.5:2:3]". A string shorter than 2 characters makes Substring throw. Extra or missing
-        /// fields give a FormatException.
+        /// Enclosing brackets are optional, so both ToString's "1.5:2:3" and the wrapped form
+        /// "[1.5:2:3]" that Int3.ToString writes are read. Extra or missing fields give a
+        /// FormatException.
         /// </summary>
         public static Float3 Parse(string str)
         {
-            str = str.Substring(1, str.Length - 2);
+            str = str.Trim('[', ']');
             string[] strs = str.Split(new char[] { ':' });
             if (strs.Length != 3) throw new FormatException("Nesprávný formát čísla float3");
             // float.Parse throws on an empty or non-numeric field, e.g. "[1::3]".
@@ -131,7 +131,7 @@ namespace Ixvalin.Mathematics
 
         public static Float3 Parse(string str, IFormatProvider provider)
         {
-            str = str.Substring(1, str.Length - 2);
+            str = str.Trim('[', ']');
             string[] strs = str.Split(new char[] { ':' });
             if (strs.Length != 3) throw new FormatException("Nesprávný formát čísla float3");
             return new Float3(float.Parse(strs[0], provider), float.Parse(strs[1], provider), float.Parse(strs[2], provider));

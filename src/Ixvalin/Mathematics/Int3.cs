@@ -57,8 +57,7 @@ namespace Ixvalin.Mathematics
         public override int GetHashCode() { return base.GetHashCode(); }
 
         /// <summary>
-        /// Writes the bracketed form, e.g. "[1:-2:3]", which is the shape Float3.Parse expects
-        /// after removing the first and last character.
+        /// Writes the bracketed form, e.g. "[1:-2:3]", which Float3.Parse also reads.
         /// </summary>
         public override string ToString() { return "[" + X.ToString(CultureInfo.InvariantCulture) + ":" + Y.ToString(CultureInfo.InvariantCulture) + ":" + Z.ToString(CultureInfo.InvariantCulture) + "]"; }
 

@@ -88,11 +88,10 @@ namespace Ixvalin.Mathematics
             Float3 a, Float3 b
         )
         {
-            // Here the multiplication operator on Float3 is taken as the cross product, and the
-            // result is stored with the same rotated slot order as FromRotationAxis.
-            Float3 cross = a * b;
+            // The cross product is stored with the same rotated slot order as FromRotationAxis.
+            Float3 cross = Float3.Cross(a, b);
             float w = Float3.Dot(a, b) + 
-                (float)Math.Sqrt(a.Length() * b.Length());
+                (float)Math.Sqrt(a.LengthSquared() * b.LengthSquared());
             Quaternion q;
             q.Z = cross.X;
             q.X = cross.Y;
