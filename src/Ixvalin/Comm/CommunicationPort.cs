@@ -148,10 +148,11 @@ namespace Ixvalin.Comm {
 		/// </summary>
 		/// <param name="data">Переданные данные.</param>
 		protected virtual void OnDataReceived(byte[] data) {
-			// The field is read twice, so a handler removed on another thread between the check
-			// and the call can leave it null.
-			if (_DataReceived != null)
-				_DataReceived(this, data);
+			// The field is read once, so a handler removed on another thread cannot leave it null
+			// between the check and the call.
+			Action<object, byte[]> handler = _DataReceived;
+			if (handler != null)
+				handler(this, data);
 		}
 
 		/// <summary>
@@ -159,8 +160,9 @@ namespace Ixvalin.Comm {
 		/// </summary>
 		/// <param name="data">Переданные данные.</param>
 		protected virtual void OnDataSent(byte[] data) {
-			if (_DataSent != null)
-				_DataSent(this, data);
+			Action<object, byte[]> handler = _DataSent;
+			if (handler != null)
+				handler(this, data);
 		}
 
 		/// <summary>
@@ -168,16 +170,18 @@ namespace Ixvalin.Comm {
 		/// </summary>
 		/// <param name="errorcode">Код ошибки.</param>
 		protected virtual void OnError(PortError errorcode) {
-			if (_DataError != null)
-				_DataError(this, errorcode);
+			Action<object, PortError> handler = _DataError;
+			if (handler != null)
+				handler(this, errorcode);
 		}
 
 		/// <summary>
 		/// В порожденном классе код события.
 		/// </summary>
 		protected virtual void OnConnectedChanged() {
-			if (_ConnectedChanged != null)
-				_ConnectedChanged(this);
+			Action<object> handler = _ConnectedChanged;
+			if (handler != null)
+				handler(this);
 		}
 		#endregion
 
@@ -200,11 +204,11 @@ namespace Ixvalin.Comm {
 		/// </summary>
 		/// <param name="ms">Время таймаута в миллисекундах.</param>
 		public void WaitConnected(int ms) {
-			// The timeout is counted in 1 ms sleeps, so real wait is at least ms; zero or negative
-			// ms returns at once.
-			while (!Connected && ms > 0) {
+			// The timeout is measured on the clock, since a 1 ms sleep can last a whole timer tick;
+			// zero or negative ms returns at once.
+			int start = Environment.TickCount;
+			while (!Connected && Environment.TickCount - start < ms) {
 				Thread.Sleep(1);
-				ms--;
 			}
 		}
 

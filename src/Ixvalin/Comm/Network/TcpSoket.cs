@@ -20,10 +20,10 @@ namespace Ixvalin.Comm.Network {
 		private enum ThreadCmd { Noop, Close, Open, Reopen, Dispose };
 		/// <summary>
 		/// Waits until the previous command is taken by the worker thread, so commands are never
-		/// lost or overwritten; blocks while one is pending.
+		/// lost or overwritten; blocks while one is pending, unless the worker has ended.
 		/// </summary>
 		private void PutCmd(ThreadCmd wop) { //Cross-thread variable put
-			while (Interlocked.CompareExchange(ref _TCommand, (int)wop, (int)ThreadCmd.Noop) != (int)ThreadCmd.Noop)
+			while (Interlocked.CompareExchange(ref _TCommand, (int)wop, (int)ThreadCmd.Noop) != (int)ThreadCmd.Noop && _RecvThread.IsAlive)
 				Thread.Sleep(1);
 			_TSignal.Set();
 		}
