@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Ixvalin.Comm;
 using Ixvalin.Comm.Network;
 using Ixvalin.Comm.PipeFile;
@@ -33,6 +35,9 @@ namespace Tests
                 Assert.Equal(4, r.Position);
                 Assert.Equal(new byte[] { 5, 6, 7, 8, 9, 10, 11, 12 }, r.ReadArrayByte(8));
                 Assert.Throws<EndOfStreamException>(() => r.ReadArrayByte(1));
+                // A stream holding fewer bytes than asked appends only those.
+                r.Append(new MemoryStream(new byte[] { 13 }), 4);
+                Assert.Equal(new object[] { 1L, (byte)13 }, new object[] { r.Remaining, r.ReadByte() });
             }
             Marshal.FreeHGlobal(mem);
             // A stream shorter than asked gives a reader of what it held.
@@ -63,6 +68,8 @@ namespace Tests
                 P(w => w.WriteSingle(1.5f), r => r.ReadSingle(), 1.5f),
                 P(w => w.WriteDouble(-2.25), r => r.ReadDouble(), -2.25),
                 P(w => w.Write<short>(-2), r => r.ReadInt16(), (short)-2),
+                P(w => w.Write<long>(-3), r => r.ReadInt64(), -3L),
+                P(w => w.Write<double>(0.75), r => r.ReadDouble(), 0.75),
                 P(w => w.WriteArrayByte(new byte[] { 1, 2 }), r => r.ReadArrayByte(2), new byte[] { 1, 2 }),
                 P(w => w.WriteArrayUInt16(u16), r => r.ReadArrayUInt16(40000), u16),
                 P(w => w.WriteArrayInt16(new short[] { -1, 2 }), r => r.ReadArrayInt16(2), new short[] { -1, 2 }),
@@ -79,6 +86,7 @@ namespace Tests
                 P(w => w.WriteArrayUInt32Size16(u32), r => r.ReadArrayUInt32Size16(), u32),
                 P(w => w.WriteArrayUInt32Size32(u32), r => r.ReadArrayUInt32Size32(), u32),
                 P(w => w.WriteStringAscii("abc"), r => r.ReadStringAsciiz(), "abc"),
+                P(w => w.WriteStringAscii(""), r => r.ReadStringAsciiz(), ""),
                 P(w => w.WriteStringAsciiSize08("abc"), r => r.ReadStringAsciiSize08(), "abc"),
                 P(w => w.WriteStringAsciiSize16(""), r => r.ReadStringAsciiSize16(), ""),
                 P(w => w.WriteStringAsciiSize32("abc"), r => r.ReadStringAsciiSize32(), "abc"),
@@ -143,6 +151,17 @@ namespace Tests
             Float3 c = Quaternion.Transform(new Float3(1, 2, 3), z90 * x90); // the left factor turns first
             var got = new[] { v, t, c }.SelectMany(f => new[] { f.X, f.Y, f.Z }).Select(f => (float)Math.Round(f, 5));
             Assert.Equal(new[] { -2f, 1, 3, -2, -3, 1, -2, -3, 1 }, got);
+            // The turn from one vector to another does not depend on their lengths.
+            AssertNear(Quaternion.FromRotationAxis(Float3.DirZ, (float)Math.PI / 2), Quaternion.VectorDiff(new Float3(2, 0, 0), new Float3(0, 2, 0)));
+        }
+
+        [Fact]
+        public void Float3ParsesWhatItsToStringWrites()
+        {
+            var f = new Float3(-1.5f, 2.25f, 300);
+            Assert.Equal(f, Float3.Parse(f.ToString()));
+            Assert.Equal(f, Float3.Parse(f.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture));
+            Assert.Equal(new Float3(1, -2, 3), Float3.Parse(new Int3(1, -2, 3).ToString()));
         }
 
         [Fact]
@@ -172,6 +191,63 @@ namespace Tests
             }
             File.Delete(file);
             Assert.Equal(new[] { "device+ dev", "pipe+ 0a", "pipe+ 1b", "0: 1", "1: 2,3", "pipe- 0", "1: 4", "device- dev" }, log);
+        }
+
+        [Fact]
+        public void ReaderReplaysACaptureTheWriterStillHolds()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat");
+            var w = new PipeFileWriter(file);
+            w.DeviceAttach("dev");
+            var log = new List<string>();
+            using (var r = new PipeFileReader(file))
+            {
+                r.DeviceAttached += (id, n) => log.Add("device+ " + n);
+                r._ReceiveThread();
+            }
+            w.DeviceDetach("dev");
+            File.Delete(file);
+            Assert.Equal(new[] { "device+ dev" }, log);
+        }
+
+        [Fact]
+        public void WritersLeftUndisposedAreFinalizedQuietly()
+        {
+            string file = Path.GetTempFileName();
+            Assert.Throws<IOException>(() => new PipeFileWriter(file));
+            File.Delete(file);
+            new Action(() => new PipeFileWriter(file).DeviceAttach("dev"))();
+            // Without the mends the finalizers' exceptions end the whole test process.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void DisposingTheReaderWaitsForItsThread()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat");
+            using (var w = new PipeFileWriter(file))
+            {
+                IPipe p = w.PipeAttach("p");
+                w.Enable();
+                p.Write(new byte[] { 1 });
+                p.Write(new byte[] { 2 });
+            }
+            var inside = new ManualResetEventSlim();
+            var go = new ManualResetEventSlim();
+            var r = new PipeFileReader(file);
+            r.ReadedCallBacks[0] = (s, d) => { inside.Set(); go.Wait(); };
+            r.Open();
+            inside.Wait();
+            var disposing = new Thread(r.Dispose);
+            disposing.Start();
+            disposing.Join(200); // lets a Dispose that does not wait close the file under the thread
+            // Without the mend the thread now reads the closed file, and its exception ends the
+            // whole test process.
+            go.Set();
+            disposing.Join();
+            File.Delete(file);
         }
 
         [Fact]
