@@ -98,6 +98,19 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void RepliesTooShortForTheirHandlerAreDroppedAndTheNextOnesHandled()
+        {
+            using (var l = new Link())
+            {
+                l.Reply("sAN GetAccessMode");
+                l.Reply("sRA DeviceIdent 6 LMS400 12 1.0");
+                l.Reply("sAN GetAccessMode 02");
+                l.WaitFor(() => l.Scanner.InfoLMS.UserLevel == ScannerLMS400.EUserLevel.MaintenancePersonnel);
+                Assert.Equal(2, l.Errors.Count);
+            }
+        }
+
         [Theory]
         [InlineData(0x20)]
         [InlineData(0x21)]

@@ -465,8 +465,9 @@ namespace Sensors.Scanners.LMS400
 
         /// <summary>
         /// Handles the oldest queued payload and returns false only when the queue is empty. The
-        /// payload is always dequeued at the end, even after an error or a damaged data frame, so
-        /// one bad message cannot stall the queue.
+        /// payload is dequeued at the end, even after a reported error or a damaged data frame, so
+        /// one bad message cannot stall the queue. A handler that throws skips the dequeue here;
+        /// ProcessMessages then dequeues it.
         /// </summary>
         private bool ProcessFirstMessage()
         {
@@ -840,7 +841,23 @@ namespace Sensors.Scanners.LMS400
 
         private void ProcessMessages()
         {
-            while (ProcessFirstMessage()) ;
+            // A handler that throws (a reply with fewer words than it reads, an identity without
+            // '-') leaves its payload at the front. It is reported and removed here, so it is not
+            // handled again and the payloads behind it are.
+            while (true)
+            {
+                try
+                {
+                    while (ProcessFirstMessage()) ;
+                    return;
+                }
+                catch (Exception e)
+                {
+                    this.dataList.RemoveAt(0);
+                    if (OnException != null)
+                        OnException(this, new ExceptionEventArgs(e));
+                }
+            }
         }
         //probehla komunikace, prisel dotaz na zpracovani dat
         private void port_DataReceived(object sender, byte[] data)
