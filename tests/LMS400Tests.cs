@@ -243,6 +243,21 @@ namespace Tests
             }
         }
 
+        [Theory]
+        [InlineData("x;y;z;w")] // was read as an old-format row and refused
+        [InlineData("x;y;z;w;v")] // was read as a data row
+        public void ScannedDataCommentWithSemicolonsLoadsBack(string comment)
+        {
+            string file = Path.GetTempFileName();
+            var d = new ScannedData(1) { Comment = comment };
+            d.Points[0] = new ScannedDataPoint(1, 2, 3, 4, 5);
+            d.SaveToFile(file);
+            var loaded = ScannedData.LoadFromFile(file);
+            File.Delete(file);
+            Assert.Equal(comment, loaded.Comment);
+            Assert.Equal(d.Points[0].ToString(), Assert.Single(loaded.Points).ToString());
+        }
+
         [Fact]
         public void ScannedDataSavesAndLoadsWhateverTheCulture()
         {

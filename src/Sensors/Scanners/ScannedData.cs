@@ -75,7 +75,9 @@ namespace Sensors.Scanners
 
         while ((s = tr.ReadLine()) != null)
         {
-          var ha = s.Split(';');
+          // Key lines (Comment=, Time=) hold '=' and are not split into fields, so a comment with
+          // ';' in it is not taken for a data row.
+          var ha = s.Contains("=") ? new[] { s } : s.Split(';');
           // Four-field lines are the older layout without a size column and are rejected rather
           // than guessed.
           if (ha.Length == 4)
