@@ -90,6 +90,19 @@ namespace Tests
         }
 
         [Fact]
+        public void StartMeasRefusedByTheDeviceReturnsFalse()
+        {
+            var scan = Connected();
+            scan.Disconnect();
+            int started = 0;
+            scan.OnMeasureStart += (s, e) => started++;
+            Assert.False(scan.StartMeas());
+            Assert.False(scan.Measuring);
+            Assert.Equal(0, started);
+            scan.Dispose();
+        }
+
+        [Fact]
         public void UpdateActualProfilePlacesPointsByThePose()
         {
             // No robot is connected here: the scanner is set up by the private InitScanner and

@@ -1360,11 +1360,11 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
         /// </returns>
         public bool ConnectETH(String IPaddress)
         {
-            // Splitting on '.' must give exactly four parts. "10.0.41" or "10.0.41.68.1" returns
-            // false before the device is touched.
+            // Splitting on '.' must give exactly four numbers. "10.0.41", "10.0.41.68.1" or
+            // "10.0.x.68" returns false before the device is touched.
             string[] parts = IPaddress.Split('.');
 
-            if ( parts.Length != 4 )
+            if ( parts.Length != 4 || !parts.All(p => uint.TryParse(p, out _)) )
             {
                 Debug.WriteLine("scanCONTROL: Syntax error in IP address");
                 return false;
@@ -1472,8 +1472,15 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
         {
             Int32 returnVal = ReturnValues.NOT_AVAILABLE;
 
-            // nEnable 1 starts continuous transfer; StopMeas passes 0 to end it.
+            // nEnable 1 starts continuous transfer; StopMeas passes 0 to end it. OnMeasureStart is
+            // raised only after the device accepted the start.
             returnVal = dllAPI.TransferProfiles(hDevice, TransferProfileType.NORMAL_TRANSFER, 1);
+
+            if ( ReturnValues.OK != returnVal )
+            {
+                Debug.WriteLine("scanCONTROL: Error " + returnVal.ToString() + " when starting continuous measure");
+                return false;
+            }
 
             #region fix a bug ;-), tranfser profile will fire a lot of events in a very short time and somehow
             /// <summary>
