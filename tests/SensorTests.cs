@@ -55,5 +55,25 @@ namespace Tests
             Assert.Equal(new[] { f1 + " 5", f1 + " closed", f2 + " 6", f2 + " closed" }, s.Log);
             Assert.Equal(7, s.Statistics.Count);
         }
+
+        [Fact]
+        public void MeasuringWhileTheLastHandlerIsRemovedOnAnotherThread()
+        {
+            var s = new Sensor();
+            Action<object, object> handler = (o, m) => { };
+            bool stop = false;
+            var t = new Thread(() => { while (!Volatile.Read(ref stop)) { s.SensorMeasured += handler; s.SensorMeasured -= handler; } });
+            t.Start();
+            try
+            {
+                for (int i = 0; i < 1000000; i++)
+                    s.OnSensorMeasured(i); // threw NullReferenceException when the handler went between check and call
+            }
+            finally
+            {
+                Volatile.Write(ref stop, true);
+                t.Join();
+            }
+        }
     }
 }

@@ -115,10 +115,11 @@ namespace Sensors
             }
 
             SensorMeasValue = measurement;
-            // The field is read twice, so a handler removed on another thread between the check
-            // and the call can leave it null here.
-            if (_SensorMeasured != null)
-                _SensorMeasured(this, measurement);
+            // The field is read once, so a handler removed on another thread after the check
+            // cannot leave it null at the call.
+            Action<object, object> handler = _SensorMeasured;
+            if (handler != null)
+                handler(this, measurement);
         }
 
         protected virtual void OnSaverAttached(PipeFileWriter saver)

@@ -618,8 +618,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// Fire ConnectEvent
             /// </summary>
             #endregion
-            if ( onConnected != null )
-                onConnected(this, EventArgs.Empty);
+            ChangedEventHandler handler = onConnected;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
 
             return true;
         }
@@ -1457,8 +1458,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// Fire DisconnectEvent
             /// </summary>
             #endregion
-            if ( onClosed != null )
-                onClosed(this, EventArgs.Empty);
+            ChangedEventHandler handler = onClosed;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
             return true;
         }
         #endregion
@@ -1497,8 +1499,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// call all subscribers OnMeasureStart event
             /// </summary>
             #endregion
-            if ( onMeasureStart != null )
-                onMeasureStart(this, EventArgs.Empty);
+            ChangedEventHandler handler = onMeasureStart;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
 
             #region Return value normal
             /// <summary>
@@ -1532,8 +1535,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// also call OnMeasureStop event
             /// </summary>
             #endregion
-            if ( onMeasureStop != null )
-                onMeasureStop(this, EventArgs.Empty);
+            ChangedEventHandler handler = onMeasureStop;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
 
             return true;
         }
