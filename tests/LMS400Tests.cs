@@ -98,6 +98,19 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void RepliesTooShortForTheirHandlerAreDroppedAndTheNextOnesHandled()
+        {
+            using (var l = new Link())
+            {
+                l.Reply("sAN GetAccessMode");
+                l.Reply("sRA DeviceIdent 6 LMS400 12 1.0");
+                l.Reply("sAN GetAccessMode 02");
+                l.WaitFor(() => l.Scanner.InfoLMS.UserLevel == ScannerLMS400.EUserLevel.MaintenancePersonnel);
+                Assert.Equal(2, l.Errors.Count);
+            }
+        }
+
         [Theory]
         [InlineData(0x20)]
         [InlineData(0x21)]
@@ -228,6 +241,21 @@ namespace Tests
                 l.Scanner.DisableMedianFilter();
                 Assert.Equal(new[] { Login, "sWN FLsel +8" }, l.Read(2));
             }
+        }
+
+        [Theory]
+        [InlineData("x;y;z;w")] // was read as an old-format row and refused
+        [InlineData("x;y;z;w;v")] // was read as a data row
+        public void ScannedDataCommentWithSemicolonsLoadsBack(string comment)
+        {
+            string file = Path.GetTempFileName();
+            var d = new ScannedData(1) { Comment = comment };
+            d.Points[0] = new ScannedDataPoint(1, 2, 3, 4, 5);
+            d.SaveToFile(file);
+            var loaded = ScannedData.LoadFromFile(file);
+            File.Delete(file);
+            Assert.Equal(comment, loaded.Comment);
+            Assert.Equal(d.Points[0].ToString(), Assert.Single(loaded.Points).ToString());
         }
 
         [Fact]

@@ -618,8 +618,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// Fire ConnectEvent
             /// </summary>
             #endregion
-            if ( onConnected != null )
-                onConnected(this, EventArgs.Empty);
+            ChangedEventHandler handler = onConnected;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
 
             return true;
         }
@@ -1360,11 +1361,11 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
         /// </returns>
         public bool ConnectETH(String IPaddress)
         {
-            // Splitting on '.' must give exactly four parts. "10.0.41" or "10.0.41.68.1" returns
-            // false before the device is touched.
+            // Splitting on '.' must give exactly four numbers. "10.0.41", "10.0.41.68.1" or
+            // "10.0.x.68" returns false before the device is touched.
             string[] parts = IPaddress.Split('.');
 
-            if ( parts.Length != 4 )
+            if ( parts.Length != 4 || !parts.All(p => uint.TryParse(p, out _)) )
             {
                 Debug.WriteLine("scanCONTROL: Syntax error in IP address");
                 return false;
@@ -1457,8 +1458,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// Fire DisconnectEvent
             /// </summary>
             #endregion
-            if ( onClosed != null )
-                onClosed(this, EventArgs.Empty);
+            ChangedEventHandler handler = onClosed;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
             return true;
         }
         #endregion
@@ -1472,8 +1474,15 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
         {
             Int32 returnVal = ReturnValues.NOT_AVAILABLE;
 
-            // nEnable 1 starts continuous transfer; StopMeas passes 0 to end it.
+            // nEnable 1 starts continuous transfer; StopMeas passes 0 to end it. OnMeasureStart is
+            // raised only after the device accepted the start.
             returnVal = dllAPI.TransferProfiles(hDevice, TransferProfileType.NORMAL_TRANSFER, 1);
+
+            if ( ReturnValues.OK != returnVal )
+            {
+                Debug.WriteLine("scanCONTROL: Error " + returnVal.ToString() + " when starting continuous measure");
+                return false;
+            }
 
             #region fix a bug ;-), tranfser profile will fire a lot of events in a very short time and somehow
             /// <summary>
@@ -1490,8 +1499,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// call all subscribers OnMeasureStart event
             /// </summary>
             #endregion
-            if ( onMeasureStart != null )
-                onMeasureStart(this, EventArgs.Empty);
+            ChangedEventHandler handler = onMeasureStart;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
 
             #region Return value normal
             /// <summary>
@@ -1525,8 +1535,9 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             /// also call OnMeasureStop event
             /// </summary>
             #endregion
-            if ( onMeasureStop != null )
-                onMeasureStop(this, EventArgs.Empty);
+            ChangedEventHandler handler = onMeasureStop;
+            if ( handler != null )
+                handler(this, EventArgs.Empty);
 
             return true;
         }
