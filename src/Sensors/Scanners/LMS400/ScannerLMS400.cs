@@ -282,8 +282,7 @@ namespace Sensors.Scanners.LMS400
                     Debug.WriteLine("Actual user level: service");
                     break;
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Device returned unknown user level.")));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Device returned unknown user level.")));
                     Debug.WriteLine("Unknown user level received.");
                     break;
             }
@@ -304,8 +303,7 @@ namespace Sensors.Scanners.LMS400
                     break;
 
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Error while changing user level.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Error while changing user level.\nError code: " + words[2])));
                     Debug.WriteLine("Error while changing user level.\nError code: " + words[2]);
                     break;
             }
@@ -316,14 +314,12 @@ namespace Sensors.Scanners.LMS400
             switch(words[2])
             {
                 case "00000000":
-                    if (OnMeasureStart != null)
-                        OnMeasureStart(this, EventArgs.Empty);
+                    OnMeasureStart?.Invoke(this, EventArgs.Empty);
                     Debug.WriteLine("Succesfully started continuous measuring.");
                     break;
 
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Unable to start continuous measuring.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unable to start continuous measuring.\nError code: " + words[2])));
                     Debug.WriteLine("Unable to start continuous measuring.\nError code: " + words[2]);
                     break;
             }
@@ -334,14 +330,12 @@ namespace Sensors.Scanners.LMS400
             switch(words[2])
             {
                 case "00000000":
-                    if (OnMeasureStop != null)
-                        OnMeasureStop(this, EventArgs.Empty);
+                    OnMeasureStop?.Invoke(this, EventArgs.Empty);
                     Debug.WriteLine("Succesfully stopped continuous measuring.");
                     break;
 
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Unable to stop continuous measuring.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unable to stop continuous measuring.\nError code: " + words[2])));
                     Debug.WriteLine("Unable to stop continuous measuring.\nError code: " + words[2]);
                     break;
             }
@@ -360,8 +354,7 @@ namespace Sensors.Scanners.LMS400
                 InfoLMS.AngularResolution = HEX2float(words[4]);
                 InfoLMS.ValueQuality = (Byte.Parse(words[5], System.Globalization.NumberStyles.AllowHexSpecifier));
 
-                if (OnParametersChanged != null)
-                    OnParametersChanged(this, new ParametersEventArgs(InfoLMS.ScanningFrequency, InfoLMS.AngularResolution, InfoLMS.ValueQuality));
+                OnParametersChanged?.Invoke(this, new ParametersEventArgs(InfoLMS.ScanningFrequency, InfoLMS.AngularResolution, InfoLMS.ValueQuality));
 
                 Debug.WriteLine("Successfuly configured scanning frequency and angular resolution.");
                 Debug.WriteLine("Frequency: " + InfoLMS.ScanningFrequency.ToString() + " AngularResolution: " + InfoLMS.AngularResolution.ToString() + " Quality: " + InfoLMS.ValueQuality.ToString());
@@ -370,14 +363,12 @@ namespace Sensors.Scanners.LMS400
             else
                 if (words[2].Substring(4, 4) == "CE07")
                 {
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Unreachable scanning frequency and angular resolution.\nRefer to possible combinations of frequency and resolution in operating instructions.")));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unreachable scanning frequency and angular resolution.\nRefer to possible combinations of frequency and resolution in operating instructions.")));
                     Debug.WriteLine("Unreachable scanning frequency and angular resolution.\nRefer to possible combinations of frequency and resolution in operating instructions.");
                 }
                 else
                 {
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Error while configuring scanning frequency and angular resolution.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Error while configuring scanning frequency and angular resolution.\nError code: " + words[2])));
                     Debug.WriteLine("Error while configuring scanning frequency and angular resolution.\nError code: " + words[2]);
                 }
         }
@@ -391,8 +382,7 @@ namespace Sensors.Scanners.LMS400
                     break;
 
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Unable to save to EEPROM.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unable to save to EEPROM.\nError code: " + words[2])));
                     Debug.WriteLine("Unable to save to EEPROM.\nError code: " + words[2]);
                     break;
             }
@@ -407,8 +397,7 @@ namespace Sensors.Scanners.LMS400
                     break;
 
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Unable to RESET.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unable to RESET.\nError code: " + words[2])));
                     Debug.WriteLine("Unable to RESET.\nError code: " + words[2]);
                     break;
             }
@@ -423,8 +412,7 @@ namespace Sensors.Scanners.LMS400
                     break;
 
                 default:
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(new Exception("Configuration terminated, but user NOT logged off.\nError code: " + words[2])));
+                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Configuration terminated, but user NOT logged off.\nError code: " + words[2])));
                     Debug.WriteLine("Configuration terminated, but user NOT logged off.\nError code: " + words[2]);
                     break;
             }
@@ -439,8 +427,7 @@ namespace Sensors.Scanners.LMS400
 				    break;
 	
 			    default:
-				    if (OnException != null)
-						OnException(this, new ExceptionEventArgs(new Exception("Unable to start triggered measuring.\nError code: " + words[2])));
+				    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unable to start triggered measuring.\nError code: " + words[2])));
 				    Debug.WriteLine("Unable to start triggered measuring.\nError code: " + words[2]);
 				    break;
 		    }
@@ -540,8 +527,7 @@ namespace Sensors.Scanners.LMS400
 	                        default:
                                     Debug.WriteLine("Unknown confirmation: " + ASCIImessage);		
 
-                                    if (OnException != null)
-                                        OnException(this, new ExceptionEventArgs(new Exception("Unknown confirmation: " + ASCIImessage)));		                        
+                                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unknown confirmation: " + ASCIImessage)));		                        
                             break;
                         }
                         break;
@@ -572,8 +558,7 @@ namespace Sensors.Scanners.LMS400
 	
 		                    case "mEEwriteall":
 			                    Debug.WriteLine("Confirmation of the “Write parameters to EEPROM” request.");
-			                    if (OnParametersSaved != null)
-			                        OnParametersSaved(this, EventArgs.Empty);
+			                    OnParametersSaved?.Invoke(this, EventArgs.Empty);
 			                    break;
 	
 		                    // A reset confirmation closes the local port. The connection change
@@ -602,8 +587,7 @@ namespace Sensors.Scanners.LMS400
 	                        default:
                                     Debug.WriteLine("Unknown confirmation: " + ASCIImessage);
 
-                                    if (OnException != null)
-                                        OnException(this, new ExceptionEventArgs(new Exception("Unknown confirmation: " + ASCIImessage)));                                            
+                                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unknown confirmation: " + ASCIImessage)));                                            
                             break;
 	                    }
                     
@@ -615,29 +599,25 @@ namespace Sensors.Scanners.LMS400
                             case "FF79":
                                 Debug.WriteLine("Unknown name of procedure or parameter.");
 
-                                if (OnException != null)
-                                    OnException(this, new ExceptionEventArgs(new Exception("Unknown name of procedure or parameter.")));
+                                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unknown name of procedure or parameter.")));
                                 break;
 
                             case "FFC8":
                                 Debug.WriteLine("User level too low.");
 
-                                if (OnException != null)
-                                    OnException(this, new ExceptionEventArgs(new Exception("User level too low.")));
+                                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("User level too low.")));
                                 break;
 
                             case "FFC9":
                                 Debug.WriteLine("User level too low.");
 
-                                if (OnException != null)
-                                    OnException(this, new ExceptionEventArgs(new Exception("User level too low.")));
+                                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("User level too low.")));
                                 break;
 
                             default:
                                  Debug.WriteLine("General syntax error in command.");
 
-                                 if (OnException != null)
-                                    OnException(this, new ExceptionEventArgs(new Exception("General syntax error in command sent to device.")));
+                                 OnException?.Invoke(this, new ExceptionEventArgs(new Exception("General syntax error in command sent to device.")));
                             break;
                         }
                     break;
@@ -652,8 +632,7 @@ namespace Sensors.Scanners.LMS400
                                 case "FLsel":
                                     InfoLMS.Filters = InfoLMSDraft.Filters;
                                     Debug.WriteLine("Confirmation of the “EnableFilter” request. Mean:" + InfoLMS.Filters.MeanFilterEnabled.ToString()+" Edge:" + InfoLMS.Filters.EdgeFilterEnabled.ToString()+ " Range:" + InfoLMS.Filters.RangeFilterEnabled.ToString()+ " Median:" + InfoLMS.Filters.MedianFilterEnabled.ToString()); 
-                                    if (OnFilterChanged!=null)
-                                        OnFilterChanged(this, EventArgs.Empty);
+                                    OnFilterChanged?.Invoke(this, EventArgs.Empty);
                                     break;
 		
                                 case "FLmed":
@@ -670,8 +649,7 @@ namespace Sensors.Scanners.LMS400
 	
                                 case "SYtype":
                                     Debug.WriteLine("Confirmation of the “Select Synchronization” request.");
-                                    if (OnSynchronizingChanged!=null)
-                                        OnSynchronizingChanged(this,EventArgs.Empty);
+                                    OnSynchronizingChanged?.Invoke(this,EventArgs.Empty);
                                     break;
 	
                                 case "SYphas":
@@ -700,8 +678,7 @@ namespace Sensors.Scanners.LMS400
                             default:
                                     Debug.WriteLine("Unknown response: " + ASCIImessage);
 
-                                    if (OnException != null)
-                                        OnException(this, new ExceptionEventArgs(new Exception("Unknown response: " + ASCIImessage)));
+                                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unknown response: " + ASCIImessage)));
                             break;
                         }
                     break;
@@ -715,16 +692,14 @@ namespace Sensors.Scanners.LMS400
                              default:
                                     Debug.WriteLine("Unknown response: " + ASCIImessage);
 
-                                    if (OnException != null)
-                                        OnException(this, new ExceptionEventArgs(new Exception("Unknown response: " + ASCIImessage)));
+                                    OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unknown response: " + ASCIImessage)));
                             break; 
                         }
                         break;
                     default:
                         Debug.WriteLine("Unknown response: " + ASCIImessage);
 
-                        if (OnException != null)
-                            OnException(this, new ExceptionEventArgs(new Exception("Unknown response: " + ASCIImessage)));
+                        OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Unknown response: " + ASCIImessage)));
                     break;
                 }
             }
@@ -747,8 +722,7 @@ namespace Sensors.Scanners.LMS400
             // and skipped.
             if (this.dataList[0].Length < 20)
             {
-                if (OnException != null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
                 Debug.WriteLine("DBG: Damaged frame received!");
                 return;
             }
@@ -771,8 +745,7 @@ namespace Sensors.Scanners.LMS400
 
             if (this.dataList[0].Length < requiredLength)
             {
-                if (OnException != null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
                 Debug.WriteLine("DBG: Damaged frame received!");
                 return;
             }
@@ -793,8 +766,7 @@ namespace Sensors.Scanners.LMS400
                 InfoLMS.ScanningFrequency = RawData.ScanFrequency;
                 InfoLMS.AngularResolution = ((float)angularDistanceBetweenNearestPoints / 10000.0f);
 
-                if (OnParametersChanged != null)
-                    OnParametersChanged(this, new ParametersEventArgs(InfoLMS.ScanningFrequency, InfoLMS.AngularResolution, InfoLMS.ValueQuality));
+                OnParametersChanged?.Invoke(this, new ParametersEventArgs(InfoLMS.ScanningFrequency, InfoLMS.AngularResolution, InfoLMS.ValueQuality));
             }
 
             // The point objects are reused when the count is unchanged, which avoids allocating a
@@ -835,8 +807,7 @@ namespace Sensors.Scanners.LMS400
             // set that later frames will not change.
             OnSensorMeasured(XYZData);
 
-            if (OnMeasured!=null)
-                OnMeasured(this, EventArgs.Empty);
+            OnMeasured?.Invoke(this, EventArgs.Empty);
         }
 
         private void ProcessMessages()
@@ -854,8 +825,7 @@ namespace Sensors.Scanners.LMS400
                 catch (Exception e)
                 {
                     this.dataList.RemoveAt(0);
-                    if (OnException != null)
-                        OnException(this, new ExceptionEventArgs(e));
+                    OnException?.Invoke(this, new ExceptionEventArgs(e));
                 }
             }
         }
@@ -873,8 +843,7 @@ namespace Sensors.Scanners.LMS400
 
         private void port_DataError(object sender, Ixvalin.Comm.PortError err)
         {
-            if (OnException != null)
-                OnException(this, new ExceptionEventArgs(new Exception(err.ToString())));
+            OnException?.Invoke(this, new ExceptionEventArgs(new Exception(err.ToString())));
         }
 
         /// <summary>
@@ -924,8 +893,7 @@ namespace Sensors.Scanners.LMS400
             // is kept.
             if (messageSize < 0)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
                 Debug.WriteLine("DBG: Damaged frame received!");
                 byteBuffer.RemoveRange(position - 8, 8);
                 return true;
@@ -945,8 +913,7 @@ namespace Sensors.Scanners.LMS400
                 dataList.Add(rawPacket);
             else
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Damaged data frame received!")));
                 Debug.WriteLine("DBG: Damaged frame received!");
             }
 
@@ -1013,13 +980,11 @@ namespace Sensors.Scanners.LMS400
             if (port.Connected)
             {
                 Initialize();
-                if (OnConnected != null)
-                    OnConnected(this, EventArgs.Empty);
+                OnConnected?.Invoke(this, EventArgs.Empty);
             }
             else
             {
-                if (OnClosed != null)
-                    OnClosed(this, EventArgs.Empty);
+                OnClosed?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -1049,8 +1014,7 @@ namespace Sensors.Scanners.LMS400
                     break;
 
                 default:
-			        if (OnException!= null)
-				        OnException(this, new ExceptionEventArgs(new Exception("This user level is not allowed to be set.")));
+			        OnException?.Invoke(this, new ExceptionEventArgs(new Exception("This user level is not allowed to be set.")));
 			        Debug.WriteLine("This user level is not allowed to be set.");
 		            break;
             }
@@ -1090,8 +1054,7 @@ namespace Sensors.Scanners.LMS400
             }
             else
             {
-                if (OnException != null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Device is not connected!")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Device is not connected!")));
                 Debug.WriteLine("DBG: Device is disconnected");
             }
         }
@@ -1126,8 +1089,7 @@ namespace Sensors.Scanners.LMS400
         {
             if (count < 1 || count > 10)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong number of scans. Permitted range is from 1 to 10.")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong number of scans. Permitted range is from 1 to 10.")));
                 Debug.WriteLine("Wrong number of scans - min. 1 and max. 10");
                 return;
             }
@@ -1150,29 +1112,25 @@ namespace Sensors.Scanners.LMS400
         {
             if (Frequency < 200 || Frequency > 500)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong frequency, must be 200 - 500 Hz")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong frequency, must be 200 - 500 Hz")));
                 Debug.WriteLine("Wrong frequency, must be 200 - 500 Hz");
                 return;
             }
             if (AngularResolution < 0.1f || AngularResolution > 1.0f)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong angular resolution, must be 0.1 - 1")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong angular resolution, must be 0.1 - 1")));
                 Debug.WriteLine("Wrong angular resolution, must be 0.1 - 1");
                 return;
             }
             if (StartingAngle < 55.0 || StartingAngle > 125.0)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong starting angle, must be 55 - 124")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong starting angle, must be 55 - 124")));
                 Debug.WriteLine("Wrong starting angle, must be 55 - 124");
                 return;
             }
             if (ScanWidth < 0.0f || ScanWidth > 125.0f - StartingAngle)
             {
-                if (OnException!= null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong ScanWidth, must be 0 - (124-StartingAngle)")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong ScanWidth, must be 0 - (124-StartingAngle)")));
                 Debug.WriteLine("Wrong ScanWidth, must be 0 - (124-StartingAngle)");
                 return;
             }
@@ -1193,22 +1151,19 @@ namespace Sensors.Scanners.LMS400
         {
             if (Frequency < 200 || Frequency > 500)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong frequency, must be 200 - 500 Hz")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong frequency, must be 200 - 500 Hz")));
                 Debug.WriteLine("Wrong frequency, must be 200 - 500 Hz");
                 return;
             }
             if (StartingAngle < 55.0 || StartingAngle > 125.0)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong starting angle, must be 55 - 124")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong starting angle, must be 55 - 124")));
                 Debug.WriteLine("Wrong starting angle, must be 55 - 124");
                 return;
             }
             if (ScanWidth < 0.0f || ScanWidth > 125.0f - StartingAngle)
             {
-                if (OnException!= null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong ScanWidth, must be 0 - (124-StartingAngle)")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong ScanWidth, must be 0 - (124-StartingAngle)")));
                 Debug.WriteLine("Wrong ScanWidth, must be 0 - (124-StartingAngle)");
                 return;
             }
@@ -1221,22 +1176,19 @@ namespace Sensors.Scanners.LMS400
         {
             if (AngularResolution < 0.1f || AngularResolution > 1.0f)
             {
-                if (OnException != null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong angular resolution, must be 0.1 - 1")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong angular resolution, must be 0.1 - 1")));
                 Debug.WriteLine("Wrong angular resolution, must be 0.1 - 1");
                 return;
             }
             if (StartingAngle < 55.0f || StartingAngle > 125.0f)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong starting angle, must be 55 - 124")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong starting angle, must be 55 - 124")));
                 Debug.WriteLine("Wrong starting angle, must be 55 - 124");
                 return;
             }
             if (ScanWidth < 0.0f || ScanWidth > 125.0f - StartingAngle)
             {
-                if (OnException!= null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong ScanWidth, must be 0 - (124-StartingAngle)")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong ScanWidth, must be 0 - (124-StartingAngle)")));
                 Debug.WriteLine("Wrong ScanWidth, must be 0 - (124-StartingAngle)");
                 return;
             }
@@ -1274,8 +1226,7 @@ namespace Sensors.Scanners.LMS400
         {
             if (PhaseOffset < 0 || PhaseOffset > 60)
             {
-                if (OnException!=null)
-                   OnException(this, new ExceptionEventArgs(new Exception("Wrong PhaseOffset, must be 0 - 60")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong PhaseOffset, must be 0 - 60")));
                 Debug.WriteLine("Wrong PhaseOffset, must be 0 - 60");
                 return;
             }
@@ -1344,15 +1295,13 @@ namespace Sensors.Scanners.LMS400
         {
             if (BottomLimit < 700 || BottomLimit > 3000)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong bottom limit of range filter, must be 700 - 3000")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong bottom limit of range filter, must be 700 - 3000")));
                 Debug.WriteLine("Wrong bottom limit of range filter, must be 700 - 3000");
                 return;
             }
             if (TopLimit < BottomLimit || TopLimit > 3000)
             {
-                if (OnException!=null)
-                   OnException(this, new ExceptionEventArgs(new Exception("Wrong top limit of range filter, must be BottomLimit - 3000")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong top limit of range filter, must be BottomLimit - 3000")));
                 Debug.WriteLine("Wrong top limit of range filter, must be BottomLimit - 3000");
                 return;
             }
@@ -1381,8 +1330,7 @@ namespace Sensors.Scanners.LMS400
         {
             if (NumberOfMeans < 2 || NumberOfMeans > 200)
             {
-                if (OnException!=null)
-                    OnException(this, new ExceptionEventArgs(new Exception("Wrong number of means in mean filter, must be 2 - 200")));
+                OnException?.Invoke(this, new ExceptionEventArgs(new Exception("Wrong number of means in mean filter, must be 2 - 200")));
                 Debug.WriteLine("Wrong number of means in mean filter, must be 2 - 200");
                 return;
             }
