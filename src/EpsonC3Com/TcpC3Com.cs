@@ -1439,10 +1439,11 @@ namespace EpsonC3Com {
         {
             //Odeslani v promene
             // A link the socket reports down is closed, so the socket is released and
-            // ClosingConnection is raised.
+            // ClosingConnection is raised; Close sets Connected to false.
             if (!clientInst.Connected)
                 Close();
-            Connected = clientInst.Connected;
+            else
+                Connected = clientInst.Connected;
 
             //Zda je se pocita o spojeni
             if (Connected)
