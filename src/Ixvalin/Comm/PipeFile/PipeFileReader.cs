@@ -60,7 +60,7 @@ namespace Ixvalin.Comm.PipeFile {
 				if (BytesToRead >= 16) {
 					using (var Reader = new FastByteReader(_Stream, 16)) {
 						var Magic = Reader.ReadUInt32();
-						if (Magic == 0x4D525453) {
+						if (Magic == PipeFileShared.Magic) {
 							StreamId = Reader.ReadUInt32();
 							BytesToRead = Reader.ReadUInt32();
 						} else {
@@ -85,13 +85,13 @@ namespace Ixvalin.Comm.PipeFile {
 					if (ReadedCallBacks.ContainsKey(StreamId))
 						ReadedCallBacks[StreamId].Invoke(this, ReadedBytes);
 					break;
-				case 0xFFFFFFFF: case 0xFFFFFFFE: case 0xFFFFFFFD: case 0xFFFFFFFC: {
+				case PipeFileShared.DevAttach: case PipeFileShared.DevDetach: case PipeFileShared.PipeAttach: case PipeFileShared.PipeDetach: {
 						using (var Reader = new FastByteReader(ReadedBytes)) { 
 							UInt32 pipeid = Reader.ReadUInt32();
 							// The name is one length byte then that many ASCII characters,
 							// matching WriteStringAsciiSize08; a pipe detach carries none.
 							string name = Reader.Remaining > 0 ? Reader.ReadStringAscii(Reader.ReadByte()) : null;
-							var ev = StreamId == 0xFFFFFFFF ? DeviceAttached : StreamId == 0xFFFFFFFE ? DeviceDetached : StreamId == 0xFFFFFFFD ? PipeAttached : PipeDetached;
+							var ev = StreamId == PipeFileShared.DevAttach ? DeviceAttached : StreamId == PipeFileShared.DevDetach ? DeviceDetached : StreamId == PipeFileShared.PipeAttach ? PipeAttached : PipeDetached;
 							if (ev != null) ev(pipeid, name);
 							break;
 						}

@@ -54,7 +54,7 @@ namespace Ixvalin.Comm.PipeFile {
 		//*************************************************************************************************
 		void _WriteStream(UInt32 StreamId, Byte[] Stream) {
 			using (FastByteWriter FBW = new FastByteWriter(32)) {
-				FBW.WriteUInt32(0x4D525453/*HEADMagic*/);
+				FBW.WriteUInt32(PipeFileShared.Magic);
 				FBW.WriteUInt32(StreamId);
 				FBW.WriteUInt32((UInt32)Stream.Length);
 				FBW.WriteUInt32((UInt32)0);
@@ -98,7 +98,7 @@ namespace Ixvalin.Comm.PipeFile {
 				FBW.WriteStringAsciiSize08(pipeName);
 				// Attach records are written even while disabled, so a replay can always name
 				// every channel.
-				_WriteStream(0xFFFFFFFD, FBW.AsArray());
+				_WriteStream(PipeFileShared.PipeAttach, FBW.AsArray());
 			}
 			return SP;
 		}
@@ -126,7 +126,7 @@ namespace Ixvalin.Comm.PipeFile {
 
 			using (FastByteWriter FBW = new FastByteWriter(1024)) {
 				FBW.WriteUInt32(SP.pipeIndex);
-				_WriteStream(0xFFFFFFFC, FBW.AsArray());
+				_WriteStream(PipeFileShared.PipeDetach, FBW.AsArray());
 			}
 			// PipeClosed is raised after the detach record is stored.
 			SP.OnClosed();
@@ -140,7 +140,7 @@ namespace Ixvalin.Comm.PipeFile {
 			using (FastByteWriter FBW = new FastByteWriter(1024)) {
 				FBW.WriteUInt32(0);
 				FBW.WriteStringAsciiSize08(dev);
-				_WriteStream(0xFFFFFFFF, FBW.AsArray());
+				_WriteStream(PipeFileShared.DevAttach, FBW.AsArray());
 			}
 			// Counts attached devices; the last DeviceDetach disposes the writer and closes the
 			// file.
@@ -154,7 +154,7 @@ namespace Ixvalin.Comm.PipeFile {
 			using (FastByteWriter FBW = new FastByteWriter(1024)) {
 				FBW.WriteUInt32(0);
 				FBW.WriteStringAsciiSize08(dev);
-				_WriteStream(0xFFFFFFFE, FBW.AsArray());
+				_WriteStream(PipeFileShared.DevDetach, FBW.AsArray());
 			}
 			// A detach without a matching attach drops the count to -1, and the file then stays
 			// open.
