@@ -46,7 +46,7 @@ namespace Ixvalin.Comm.Network {
 		/// <summary>
 		/// Возвращает установленный порт Etherhub.
 		/// </summary>
-		public int UdpPort { get { return _CEndPoint.Port; } }
+		public int Port { get { return _CEndPoint.Port; } }
 
 		private class SocketInfo {
 			public Socket sock; //Подключенный сокет после accept
@@ -80,18 +80,18 @@ namespace Ixvalin.Comm.Network {
 		/// <summary>
 		/// Создает экземпляр класса TcpSoket (в режиме сервера).
 		/// </summary>
-		/// <param name="aUdpPort">Порт для установки пары IP адрес-порт.</param>
-		public static TcpSoket CreateServer(int aUdpPort) {
-			return new TcpSoket(new IPEndPoint(IPAddress.Any, aUdpPort));
+		/// <param name="aPort">Порт для установки пары IP адрес-порт.</param>
+		public static TcpSoket CreateServer(int aPort) {
+			return new TcpSoket(new IPEndPoint(IPAddress.Any, aPort));
 		}
 
 		/// <summary>
 		/// Создает экземпляр класса TcpSoket (в режиме клиента).
 		/// </summary>
 		/// <param name="aAddress">IP адрес для установки пары IP адрес-порт.</param>
-		/// <param name="aUdpPort">Порт для установки пары IP адрес-порт.</param>
-		public static TcpSoket CreateClient(string aAddress, int aUdpPort) {
-			return new TcpSoket(new IPEndPoint(IPAddress.Parse(aAddress), aUdpPort));
+		/// <param name="aPort">Порт для установки пары IP адрес-порт.</param>
+		public static TcpSoket CreateClient(string aAddress, int aPort) {
+			return new TcpSoket(new IPEndPoint(IPAddress.Parse(aAddress), aPort));
 		}
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace Ixvalin.Comm.Network {
 			return CurrentState == SocketState.Opened;
 		}
 
-		private bool Validate(NetParams serialParams) {
+		private bool Validate(NetParams netParams) {
 			return true;
 		}
 
@@ -257,11 +257,11 @@ namespace Ixvalin.Comm.Network {
 							lock (Clients)
 								Clients[_CEndPoint] = System.DateTime.Now;
 
-							SocketInfo _t = new SocketInfo();
-							_t.sock = _Soket;
-							_t.iar = _Soket.BeginReceive(_ReadBuffer, 0, _ReadBuffer.Length, SocketFlags.None, null, null);
+							SocketInfo remote = new SocketInfo();
+							remote.sock = _Soket;
+							remote.iar = _Soket.BeginReceive(_ReadBuffer, 0, _ReadBuffer.Length, SocketFlags.None, null, null);
 							lock (this) {
-								_RemoteSocket = _t;
+								_RemoteSocket = remote;
 							}
 							CurrentState = SocketState.Opened;
 							OnConnectedChanged();
@@ -287,16 +287,16 @@ namespace Ixvalin.Comm.Network {
 									case ThreadCmd.Dispose: CurrentState = SocketState.Closing; _TPutCmd(ThreadCmd.Dispose); continue;
 								}
 							}
-							SocketInfo _t = new SocketInfo();
-							_t.sock = _Soket.EndAccept(ar);
-							Logger.Log("Socket " + ToString() + " connected client " + ((IPEndPoint)_t.sock.RemoteEndPoint).ToString());
+							SocketInfo remote = new SocketInfo();
+							remote.sock = _Soket.EndAccept(ar);
+							Logger.Log("Socket " + ToString() + " connected client " + ((IPEndPoint)remote.sock.RemoteEndPoint).ToString());
 
 							lock (Clients)
-								Clients[(IPEndPoint)_t.sock.RemoteEndPoint] = System.DateTime.Now;
+								Clients[(IPEndPoint)remote.sock.RemoteEndPoint] = System.DateTime.Now;
 
-							_t.iar = _t.sock.BeginReceive(_ReadBuffer, 0, _ReadBuffer.Length, SocketFlags.None, null, null);
+							remote.iar = remote.sock.BeginReceive(_ReadBuffer, 0, _ReadBuffer.Length, SocketFlags.None, null, null);
 							lock (this) {
-								_RemoteSocket = _t;
+								_RemoteSocket = remote;
 							}
 							CurrentState = SocketState.Opened;
 							OnConnectedChanged();
@@ -323,16 +323,16 @@ namespace Ixvalin.Comm.Network {
 						try {
 							byte[] temp = null;
 							lock (this) {
-								int l = _RemoteSocket.sock.EndReceive(_RemoteSocket.iar);
+								int count = _RemoteSocket.sock.EndReceive(_RemoteSocket.iar);
 								// A zero-byte read means the peer closed; falls through to the
 								// dropped-link path.
-								if (l != 0) {
+								if (count != 0) {
 									lock (Clients) Clients[(IPEndPoint)_RemoteSocket.sock.RemoteEndPoint] = System.DateTime.Now;
 
-									temp = new byte[l];
+									temp = new byte[count];
 									// Copies out because the shared buffer is reused by the next
 									// BeginReceive.
-									System.Array.Copy(_ReadBuffer, temp, l);
+									System.Array.Copy(_ReadBuffer, temp, count);
 									// The next receive is started before raising DataReceived, so
 									// handlers run while new data is awaited.
 									_RemoteSocket.iar = _RemoteSocket.sock.BeginReceive(_ReadBuffer, 0, _ReadBuffer.Length, SocketFlags.None, null, null);
