@@ -47,24 +47,24 @@ namespace Ixvalin.Comm {
 			// Lock-free subscribe: retries the compare-exchange until no other thread replaced the
 			// delegate between read and write.
 			add {
-				Action<object, byte[]> tmp = this._DataReceived;
-				Action<object, byte[]> tmp2;
+				Action<object, byte[]> current = this._DataReceived;
+				Action<object, byte[]> expected;
 				do {
-					tmp2 = tmp;
-					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Combine(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataReceived, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object, byte[]> updated = (Action<object, byte[]>)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataReceived, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 			// Lock-free unsubscribe with the same retry loop as add; removing a handler not
 			// subscribed leaves the list as it was.
 			remove {
-				Action<object, byte[]> tmp = this._DataReceived;
-				Action<object, byte[]> tmp2;
+				Action<object, byte[]> current = this._DataReceived;
+				Action<object, byte[]> expected;
 				do {
-					tmp2 = tmp;
-					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Remove(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataReceived, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object, byte[]> updated = (Action<object, byte[]>)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataReceived, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 		}
 
@@ -74,22 +74,22 @@ namespace Ixvalin.Comm {
 		public event Action<object, byte[]> DataSent {
 			// Same lock-free retry pattern as DataReceived.
 			add {
-				Action<object, byte[]> tmp = this._DataSent;
-				Action<object, byte[]> tmp2;
+				Action<object, byte[]> current = this._DataSent;
+				Action<object, byte[]> expected;
 				do {
-					tmp2 = tmp;
-					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Combine(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataSent, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object, byte[]> updated = (Action<object, byte[]>)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataSent, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 			remove {
-				Action<object, byte[]> tmp = this._DataSent;
-				Action<object, byte[]> tmp2;
+				Action<object, byte[]> current = this._DataSent;
+				Action<object, byte[]> expected;
 				do {
-					tmp2 = tmp;
-					Action<object, byte[]> tmp3 = (Action<object, byte[]>)Delegate.Remove(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataSent, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object, byte[]> updated = (Action<object, byte[]>)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<Action<object, byte[]>>(ref this._DataSent, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 		}
 
@@ -99,22 +99,22 @@ namespace Ixvalin.Comm {
 		public event Action<object, PortError> DataError {
 			// Same lock-free retry pattern as DataReceived.
 			add {
-				Action<object, PortError> tmp = this._DataError;
-				Action<object, PortError> tmp2;
+				Action<object, PortError> current = this._DataError;
+				Action<object, PortError> expected;
 				do {
-					tmp2 = tmp;
-					Action<object, PortError> tmp3 = (Action<object, PortError>)Delegate.Combine(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object, PortError>>(ref this._DataError, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object, PortError> updated = (Action<object, PortError>)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<Action<object, PortError>>(ref this._DataError, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 			remove {
-				Action<object, PortError> tmp = this._DataError;
-				Action<object, PortError> tmp2;
+				Action<object, PortError> current = this._DataError;
+				Action<object, PortError> expected;
 				do {
-					tmp2 = tmp;
-					Action<object, PortError> tmp3 = (Action<object, PortError>)Delegate.Remove(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object, PortError>>(ref this._DataError, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object, PortError> updated = (Action<object, PortError>)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<Action<object, PortError>>(ref this._DataError, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 		}
 
@@ -124,22 +124,22 @@ namespace Ixvalin.Comm {
 		public event Action<object> ConnectedChanged {
 			// Same lock-free retry pattern as DataReceived.
 			add {
-				Action<object> tmp = this._ConnectedChanged;
-				Action<object> tmp2;
+				Action<object> current = this._ConnectedChanged;
+				Action<object> expected;
 				do {
-					tmp2 = tmp;
-					Action<object> tmp3 = (Action<object>)Delegate.Combine(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object>>(ref this._ConnectedChanged, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object> updated = (Action<object>)Delegate.Combine(expected, value);
+					current = Interlocked.CompareExchange<Action<object>>(ref this._ConnectedChanged, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 			remove {
-				Action<object> tmp = this._ConnectedChanged;
-				Action<object> tmp2;
+				Action<object> current = this._ConnectedChanged;
+				Action<object> expected;
 				do {
-					tmp2 = tmp;
-					Action<object> tmp3 = (Action<object>)Delegate.Remove(tmp2, value);
-					tmp = Interlocked.CompareExchange<Action<object>>(ref this._ConnectedChanged, tmp3, tmp2);
-				} while ((object)tmp != (object)tmp2);
+					expected = current;
+					Action<object> updated = (Action<object>)Delegate.Remove(expected, value);
+					current = Interlocked.CompareExchange<Action<object>>(ref this._ConnectedChanged, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 		}
 
