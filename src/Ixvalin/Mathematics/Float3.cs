@@ -483,9 +483,9 @@ namespace Ixvalin.Mathematics
 
 
             Float3 PXdest;            
-            float x2 = (float)(2.0f * axis.X);
-            float y2 = (float)(2.0f * axis.Y);
-            float z2 = (float)(2.0f * axis.Z);
+            float x2 = 2.0f * axis.X;
+            float y2 = 2.0f * axis.Y;
+            float z2 = 2.0f * axis.Z;
 
             float xw2 = cosAngle * x2;//cosAngle*x2
             float yw2 = cosAngle * y2;//cosAngle*y2

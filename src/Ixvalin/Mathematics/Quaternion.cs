@@ -520,16 +520,16 @@ namespace Ixvalin.Mathematics
             Quaternion quaternion;
             // The first weight is 1-amount. The second is amount, with its sign flipped when the
             // inputs lie in opposite hemispheres.
-            float num = 1.0f - amount;
+            float weight1 = 1.0f - amount;
             // The dot product decides the hemisphere. q and -q describe the same rotation, so
             // blending toward -q2 when the dot is negative takes the shorter path.
-            float num2 = q1.X * q2.X + q1.Y * q2.Y + q1.Z * q2.Z + q1.W * q2.W;
-            if (num2 < 0.0f)
+            float dot = q1.X * q2.X + q1.Y * q2.Y + q1.Z * q2.Z + q1.W * q2.W;
+            if (dot < 0.0f)
                 amount = -amount;
-            quaternion.X = num * q1.X + amount * q2.X;
-            quaternion.Y = num * q1.Y + amount * q2.Y;
-            quaternion.Z = num * q1.Z + amount * q2.Z;
-            quaternion.W = num * q1.W + amount * q2.W;
+            quaternion.X = weight1 * q1.X + amount * q2.X;
+            quaternion.Y = weight1 * q1.Y + amount * q2.Y;
+            quaternion.Z = weight1 * q1.Z + amount * q2.Z;
+            quaternion.W = weight1 * q1.W + amount * q2.W;
 
             // Renormalises the blend. It divides by zero only if the weighted sum cancels exactly,
             // for example amount 0.5 between q and -q before the sign flip.
@@ -555,45 +555,45 @@ namespace Ixvalin.Mathematics
         public static Quaternion Slerp(Quaternion q1, Quaternion q2, float amount)
         {
             Quaternion quaternion;
-            float num2;
-            float num3;
-            // The cosine of the angle between the inputs. A negative value is flipped, and flag
+            float weight2;
+            float weight1;
+            // The cosine of the angle between the inputs. A negative value is flipped, and flip
             // remembers to negate q2's weight later, so that the shorter arc is taken.
-            float num = q1.X * q2.X + q1.Y * q2.Y + q1.Z * q2.Z + q1.W * q2.W;
-            bool flag = false;
-            if (num < 0.0f)
+            float cos = q1.X * q2.X + q1.Y * q2.Y + q1.Z * q2.Z + q1.W * q2.W;
+            bool flip = false;
+            if (cos < 0.0f)
             {
-                flag = true;
-                num = -num;
+                flip = true;
+                cos = -cos;
             }
             // Near-parallel inputs make sin(angle) approach zero. Plain linear weights avoid
             // dividing by it, and at this angle the difference is negligible.
-            if (num > 0.999999f)
+            if (cos > 0.999999f)
             {
-                num3 = 1.0f - amount;
-                num2 = amount;
+                weight1 = 1.0f - amount;
+                weight2 = amount;
             }
             else
             {
-                // num is in [0, 0.999999] here, so Acos is defined and num4 lies in about (0.0014,
+                // cos is in [0, 0.999999] here, so Acos is defined and angle lies in about (0.0014,
                 // π/2]. The sine below is therefore strictly positive.
-                float num4 = (float)Math.Acos((float)num);
-                float num5 = 1.0f / (float)Math.Sin((float)num4);
+                float angle = (float)Math.Acos(cos);
+                float invSin = 1.0f / (float)Math.Sin(angle);
                 // The weights are sin((1-t)θ)/sinθ and sin(tθ)/sinθ. For θ=π/2 and t=0.5 each
                 // weight is sin(π/4), about 0.707.
-                num3 = (float)Math.Sin((float)((1.0f - amount) * num4)) * num5;
-                num2 = (float)Math.Sin((float)(amount * num4)) * num5;
+                weight1 = (float)Math.Sin((1.0f - amount) * angle) * invSin;
+                weight2 = (float)Math.Sin(amount * angle) * invSin;
             }
-            if (flag)
+            if (flip)
             {
-                num2 = -num2;
+                weight2 = -weight2;
             }
             // The result is not renormalised. For unit inputs the spherical weights already keep
             // the length near one, but the linear fallback branch may drift slightly.
-            quaternion.X = num3 * q1.X + num2 * q2.X;
-            quaternion.Y = num3 * q1.Y + num2 * q2.Y;
-            quaternion.Z = num3 * q1.Z + num2 * q2.Z;
-            quaternion.W = num3 * q1.W + num2 * q2.W;
+            quaternion.X = weight1 * q1.X + weight2 * q2.X;
+            quaternion.Y = weight1 * q1.Y + weight2 * q2.Y;
+            quaternion.Z = weight1 * q1.Z + weight2 * q2.Z;
+            quaternion.W = weight1 * q1.W + weight2 * q2.W;
             return quaternion;
         }
 
@@ -608,15 +608,15 @@ namespace Ixvalin.Mathematics
         {
             // The doubled components feed the standard rotation-matrix terms. Each off-diagonal
             // entry is 2xy ± 2wz and so on.
-            float num12 = quat.X * 2.0f;
-            float num2 = quat.Y * 2.0f;
-            float num = quat.Z * 2.0f;
-            float num10 = quat.X * num2;
-            float num9 = quat.X * num;
-            float num7 = quat.Y * num;
-            float num5 = quat.W * num12;
-            float num4 = quat.W * num2;
-            float num3 = quat.W * num;
+            float x2 = quat.X * 2.0f;
+            float y2 = quat.Y * 2.0f;
+            float z2 = quat.Z * 2.0f;
+            float xy2 = quat.X * y2;
+            float xz2 = quat.X * z2;
+            float yz2 = quat.Y * z2;
+            float wx2 = quat.W * x2;
+            float wy2 = quat.W * y2;
+            float wz2 = quat.W * z2;
 
             float cpX = quat.X * quat.X;
             float cpY = quat.Y * quat.Y;
@@ -632,15 +632,15 @@ namespace Ixvalin.Mathematics
             // Row one of the rotation matrix applied to the vector. The diagonal term w²+x²-y²-z²
             // reduces to 1-2(y²+z²) only for unit quaternions, which is why D is applied.
             tm.X = ((cpW + cpX - cpY - cpZ) * vector.X + 
-                (num10 - num3) * vector.Y + 
-                (num9 + num4) * vector.Z)*D;
+                (xy2 - wz2) * vector.Y + 
+                (xz2 + wy2) * vector.Z)*D;
             
-            tm.Y = ((num10 + num3) * vector.X +
+            tm.Y = ((xy2 + wz2) * vector.X +
                 (cpW - cpX + cpY - cpZ) * vector.Y +
-                (num7 - num5) * vector.Z)*D;
+                (yz2 - wx2) * vector.Z)*D;
             
-            tm.Z = ((num9 - num4) * vector.X +
-                (num7 + num5) * vector.Y +
+            tm.Z = ((xz2 - wy2) * vector.X +
+                (yz2 + wx2) * vector.Y +
                 (cpW - cpX - cpY + cpZ) * vector.Z)*D;
             
             return tm;
