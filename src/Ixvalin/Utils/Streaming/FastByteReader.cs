@@ -329,7 +329,7 @@ namespace Ixvalin.Utils.Streaming
 		public float PeekSingle() { return *(float*)_Ptr; }
 		public double PeekDouble() { return *(double*)_Ptr; }
 
-		public byte PeekByte(int offset) { return *(byte*)(_Ptr + offset); }
+		public byte PeekByte(int offset) { return *(_Ptr + offset); }
 		public sbyte PeekSByte(int offset) { return *(sbyte*)(_Ptr + offset); }
 		public ushort PeekUInt16(int offset) { return *(ushort*)(_Ptr + offset); }
 		public uint PeekUInt32(int offset) { return *(uint*)(_Ptr + offset); }
@@ -449,7 +449,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public string ReadStringUnicodeSize08()
 		{
-			return ReadStringUnicode((int)ReadByte());
+			return ReadStringUnicode(ReadByte());
 		}
 
 		/// <summary>
@@ -458,7 +458,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public string ReadStringUnicodeSize16()
 		{
-			return ReadStringUnicode((int)ReadUInt16());
+			return ReadStringUnicode(ReadUInt16());
 		}
 
 		/// <summary>
@@ -485,7 +485,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public string ReadStringAsciiSize08()
 		{
-			return ReadStringAscii((int)ReadByte());
+			return ReadStringAscii(ReadByte());
 		}
 
 		/// <summary>
@@ -494,7 +494,7 @@ namespace Ixvalin.Utils.Streaming
 		[Obsolete("neni mozno kontrolovat rozsah")]
 		public string ReadStringAsciiSize16()
 		{
-			return ReadStringAscii((int)ReadUInt16());
+			return ReadStringAscii(ReadUInt16());
 		}
 
 		/// <summary>

@@ -18,19 +18,19 @@ namespace Ixvalin.Utils.Streaming
         private Int32 _Length = 0;
 
         public Int64 Position
-        { get { return (long)(_Ptr - _Base); } }
+        { get { return _Ptr - _Base; } }
 
-        public Int64 Length { get { return (long)_Length; } }
+        public Int64 Length { get { return _Length; } }
 
         public Int64 Remaining
-        { get { return (long)_Length - (_Ptr - _Base); } }
+        { get { return _Length - (_Ptr - _Base); } }
 
         /// <summary>
         /// The whole block is allocated once and is never grown. Position starts at zero.
         /// </summary>
         public FastByteWriter(Int32 size)
         {
-            _Base = (byte*)(_Ptr = (
+            _Base = (_Ptr = (
                 (byte*)Marshal.AllocHGlobal(
                     (_Length = size)
                 )));
@@ -42,7 +42,7 @@ namespace Ixvalin.Utils.Streaming
         /// </summary>
         ~FastByteWriter()
         {
-            if (_Base != (byte*)0)
+            if (_Base != null)
             {
                 Dispose();
             }
@@ -54,7 +54,7 @@ namespace Ixvalin.Utils.Streaming
         /// </summary>
         public void Dispose()
         {
-            Debug.Assert(_Base != (byte*)0);
+            Debug.Assert(_Base != null);
             Marshal.FreeHGlobal((IntPtr)this._Base);
             _Base = null;
             _Ptr = null;
@@ -70,7 +70,7 @@ namespace Ixvalin.Utils.Streaming
         {
             // The offset is not range-checked. Position and Remaining simply reflect wherever the
             // pointer ends up, and Remaining can become negative.
-            this._Ptr = (byte*)this._Base + offset;
+            this._Ptr = this._Base + offset;
         }
 
         public byte[] AsArray()
@@ -79,7 +79,7 @@ namespace Ixvalin.Utils.Streaming
             // written beyond that point is left out.
             Int32 len = (Int32)(_Ptr-_Base);
             byte[] p = new byte[len];
-            Marshal.Copy((IntPtr)this._Base, p, 0, (int)(len));
+            Marshal.Copy((IntPtr)this._Base, p, 0, len);
             return p;
         }
 
@@ -95,13 +95,13 @@ namespace Ixvalin.Utils.Streaming
 
         public void WriteUInt16(UInt16 val)
         {
-            *(UInt16*)this._Ptr = (UInt16)(val);
+            *(UInt16*)this._Ptr = val;
             this._Ptr += 0x02;
         }
 
         public void WriteInt16(Int16 val)
         {
-            *(Int16*)this._Ptr = (Int16)(val);
+            *(Int16*)this._Ptr = val;
             this._Ptr += 0x02;
         }
 
@@ -113,7 +113,7 @@ namespace Ixvalin.Utils.Streaming
 
         public void WriteInt32(Int32 val)
         {
-            *(Int32*)this._Ptr = (Int32)(val);
+            *(Int32*)this._Ptr = val;
             this._Ptr += 0x04;
         }
 
@@ -125,19 +125,19 @@ namespace Ixvalin.Utils.Streaming
 
         public void WriteInt64(Int64 val)
         {
-            *(Int64*)this._Ptr = (Int64)(val);
+            *(Int64*)this._Ptr = val;
             this._Ptr += 0x08;
         }
 
         public void WriteSingle(Single val)
         {
-            *(Single*)this._Ptr = (Single)(val);
+            *(Single*)this._Ptr = val;
             this._Ptr += 0x04;
         }
 
         public void WriteDouble(Double val)
         {
-            *(Double*)this._Ptr = (Double)(val);
+            *(Double*)this._Ptr = val;
             this._Ptr += 0x08;
         }
 
@@ -409,7 +409,7 @@ namespace Ixvalin.Utils.Streaming
         {
             // The 32-bit prefix is written signed, but since lengths are never negative the bytes
             // match an unsigned count.
-            this.WriteInt32((Int32)_AryLen(val));
+            this.WriteInt32(_AryLen(val));
             _AryWr(val);
         }
 
@@ -444,7 +444,7 @@ namespace Ixvalin.Utils.Streaming
         [Obsolete("Umoznuje uzivateli preklepy")]
         public void WriteArrayUInt32Size32(UInt32[] val)
         {
-            this.WriteInt32((Int32)_AryLen(val));
+            this.WriteInt32(_AryLen(val));
             _AryWr(val);
         }
 
