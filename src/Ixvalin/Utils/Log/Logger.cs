@@ -86,8 +86,8 @@ namespace Ixvalin.Utils.Log
           {
             Flush();
 
-            var ha = File.ReadAllLines(FileName);
-            File.WriteAllLines(FileName, ha.Skip(ha.Length / 2).ToArray());
+            var lines = File.ReadAllLines(FileName);
+            File.WriteAllLines(FileName, lines.Skip(lines.Length / 2).ToArray());
             // Log reopens the writer in append mode on the trimmed file.
             Log("Log cleared");
           }
