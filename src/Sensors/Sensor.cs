@@ -34,7 +34,7 @@ namespace Sensors
                     initialHandler = _SensorMeasured;
                     newHandler = (Action<object, object>) Delegate.Combine(initialHandler, value);
                 }
-                while (initialHandler != (Action<object, object>) Interlocked.CompareExchange(ref _SensorMeasured, newHandler, initialHandler));
+                while (initialHandler != Interlocked.CompareExchange(ref _SensorMeasured, newHandler, initialHandler));
             }
             remove
             {
@@ -44,7 +44,7 @@ namespace Sensors
                     initialHandler = _SensorMeasured;
                     newHandler = (Action<object, object>)Delegate.Remove(initialHandler, value);
                 }
-                while (initialHandler != (Action<object, object>)Interlocked.CompareExchange(ref _SensorMeasured, newHandler, initialHandler));
+                while (initialHandler != Interlocked.CompareExchange(ref _SensorMeasured, newHandler, initialHandler));
             }
         }
         public object SensorMeasValue { 
