@@ -77,33 +77,33 @@ namespace Sensors.Scanners
         {
           // Key lines (Comment=, Time=) hold '=' and are not split into fields, so a comment with
           // ';' in it is not taken for a data row.
-          var ha = s.Contains("=") ? new[] { s } : s.Split(';');
+          var fields = s.Contains("=") ? new[] { s } : s.Split(';');
           // Four-field lines are the older layout without a size column and are rejected rather
           // than guessed.
-          if (ha.Length == 4)
+          if (fields.Length == 4)
             throw new Exception("mas stary nepodporovany format souboru, pouzij novy format");
 
-          if (ha.Length == 5)
+          if (fields.Length == 5)
           {
             // Field order on disk is X;Y;Z;Probability;Size, but the constructor takes size before
             // probability, so indexes 4 and 3 are swapped here on purpose.
-            points.Add(new ScannedDataPoint(float.Parse(ha[0], ni), float.Parse(ha[1], ni), float.Parse(ha[2], ni), float.Parse(ha[4], ni), float.Parse(ha[3], ni)));
+            points.Add(new ScannedDataPoint(float.Parse(fields[0], ni), float.Parse(fields[1], ni), float.Parse(fields[2], ni), float.Parse(fields[4], ni), float.Parse(fields[3], ni)));
             continue;
           }
 
           // Split into at most two parts so a comment containing '=' keeps its full text.
-          ha = s.Split(new char[] { '=' }, 2);
-          if (ha.Length != 2)
+          fields = s.Split(new char[] { '=' }, 2);
+          if (fields.Length != 2)
             continue;
 
-          switch (ha[0])
+          switch (fields[0])
           {
             case "Comment":
-              d.Comment = ha[1];
+              d.Comment = fields[1];
               break;
 
             case "Time":
-              d.Time = DateTime.ParseExact(ha[1], "yyyyMMdd-HHmmss.fff", System.Globalization.CultureInfo.InvariantCulture);
+              d.Time = DateTime.ParseExact(fields[1], "yyyyMMdd-HHmmss.fff", System.Globalization.CultureInfo.InvariantCulture);
               break;
 
             default:
