@@ -524,21 +524,21 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
         /// <param name="Interface">
         /// [Type: <cref="MicroEpsilonSC2750.scanCONTROL.InterfaceType"/>]
         /// </param>
-        /// <param name="parameter1">
+        /// <param name="nInterface">
         /// [Type: Value of uint type]
         /// </param>
-        /// <param name="parameter2">
+        /// <param name="nAdditional">
         /// [Type: Value of type int, explicitly qualified as 0, 115200]
         /// </param>
         /// <returns>
         /// [Type: bool]
         /// </returns>
-        private Boolean ConnectionProcedure(InterfaceType Interface, UInt32 parameter1, Int32 parameter2)
+        private Boolean ConnectionProcedure(InterfaceType Interface, UInt32 nInterface, Int32 nAdditional)
         {
             // The steps run in this order: reuse or create the native handle, bind it to the
             // address, connect, apply a default measuring range if none is set, then mark the
-            // object connected and raise OnConnected. parameter1 is the packed IP address, the COM
-            // port number or the FireWire node ID. parameter2 is 115200 for serial and 0
+            // object connected and raise OnConnected. nInterface is the packed IP address, the COM
+            // port number or the FireWire node ID. nAdditional is 115200 for serial and 0
             // otherwise. Any failure returns false with Connected still false.
             Int32 returnVal = ReturnValues.NOT_AVAILABLE;
 
@@ -573,7 +573,7 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
 
             // SetDeviceInterface runs before Connect so the handle has its address, port or node
             // when it opens.
-            returnVal = dllAPI.SetDeviceInterface(hDevice, parameter1, parameter2);
+            returnVal = dllAPI.SetDeviceInterface(hDevice, nInterface, nAdditional);
 
             #region See: Fehler?
             /// <summary>
@@ -1832,15 +1832,15 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
 
             // A temporary handle is created only for enumeration. It is deleted on both the error
             // path and the success path, so no native device outlives this static call.
-            UInt32 ant = dllAPI.CreateLLTDevice(interf);
-            if (ant == 0)
+            UInt32 hTempDevice = dllAPI.CreateLLTDevice(interf);
+            if (hTempDevice == 0)
             {
                 Debug.WriteLine("scanCONTROL: Error when scanning for connected devices (cannot create device)");
                 return new String[0];
             }
             // A negative result is an error code. Zero or more is taken as the number of entries
             // written into pInterfaces, which has MAX_INTERFACE_COUNT slots.
-            Int32 returnVal = dllAPI.GetDeviceInterfaces(ant, pInterfaces, pInterfaces.GetLength(0));
+            Int32 returnVal = dllAPI.GetDeviceInterfaces(hTempDevice, pInterfaces, pInterfaces.GetLength(0));
 
             #region handle errors
             /// <summary>
@@ -1850,11 +1850,11 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             if ( returnVal < 0 ) //(!) various error types encoded by value error
             {
                 Debug.WriteLine("scanCONTROL: Error " + returnVal.ToString() + " when scanning for connected devices");
-                dllAPI.DelDevice(ant);
+                dllAPI.DelDevice(hTempDevice);
                 return new String[0];
             }
 
-            dllAPI.DelDevice(ant);
+            dllAPI.DelDevice(hTempDevice);
 
             #region Convert UInt32 array into human readable string and return in an embedded string array
             /// <summary>
@@ -1863,15 +1863,15 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
             #endregion
             if ( scanCONTROL.InterfaceType.INTF_TYPE_ETHERNET == interf )
             {
-                String[] x = new String[returnVal];
+                String[] addresses = new String[returnVal];
 
                 for ( Int32 i = 0; i < returnVal; i++ )
-                    x[i] = ( pInterfaces[i] >> 24 ).ToString() + "." +
+                    addresses[i] = ( pInterfaces[i] >> 24 ).ToString() + "." +
                         ( ( pInterfaces[i] >> 16 ) & 0xFF ).ToString() + "." +
                         ( ( pInterfaces[i] >> 8 ) & 0xFF ).ToString() + "." +
                         ( pInterfaces[i] & 0xFF ).ToString();
 
-                return x;
+                return addresses;
             }
             #region other interfaces: plain numbers
             else return Array.ConvertAll<UInt32, String>(pInterfaces.Take(returnVal).ToArray(), (new System.Converter<UInt32, String>(delegate(UInt32 intParameter) { return intParameter.ToString(); })));
