@@ -1371,10 +1371,10 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
                 return false;
             }
 
-            UInt32 wIPAddress = (UInt32)( uint.Parse(parts[0]) << 24 ) |
-                        (UInt32)( uint.Parse(parts[1]) << 16 ) |
-                        (UInt32)( uint.Parse(parts[2]) << 8 ) |
-                        (UInt32)( uint.Parse(parts[3]) );
+            UInt32 wIPAddress = ( uint.Parse(parts[0]) << 24 ) |
+                        ( uint.Parse(parts[1]) << 16 ) |
+                        ( uint.Parse(parts[2]) << 8 ) |
+                        ( uint.Parse(parts[3]) );
 
             return ConnectionProcedure(InterfaceType.INTF_TYPE_ETHERNET, wIPAddress, 0);
         }
@@ -1390,7 +1390,7 @@ namespace Sensors.Scanners.MicroEpsilonSC2750
         {
             // For serial, 115200 goes in as the second interface argument. Ethernet and FireWire
             // pass 0.
-            return ConnectionProcedure(InterfaceType.INTF_TYPE_SERIAL, (UInt32)portNumber, 115200);
+            return ConnectionProcedure(InterfaceType.INTF_TYPE_SERIAL, portNumber, 115200);
         }
 
         /// <returns>
