@@ -998,19 +998,19 @@ namespace Sensors.Scanners.LMS400
             switch(UserLevel)
             {
                 case EUserLevel.AuthorisedClient:
-                            SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " F4724744"));
+                            SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " " + PASSWORD_AUTHORISED_CLIENT));
                     break;
 
                 case EUserLevel.MaintenancePersonnel:
-                            SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " B21ACE26"));
+                            SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " " + PASSWORD_MAINTENANCE_PERSONNEL));
                     break;
 
                 case EUserLevel.MachineOperator:
-                            SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " 81BE23AA"));
+                            SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " " + PASSWORD_MACHINE_OPERATOR));
                     break;
 
                 case EUserLevel.Service:
-                    SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " 81BE23AA"));
+                    SendData(("sMN SetAccessMode " + ((int)UserLevel).ToString("X2") + " " + PASSWORD_SERVICE));
                     break;
 
                 default:
@@ -1137,7 +1137,7 @@ namespace Sensors.Scanners.LMS400
 
             // Levels below 3 (AuthorisedClient) trigger a login first. The login is sent before
             // the config command, so the device receives them in that order.
-            if ((int) InfoLMS.UserLevel < 3)
+            if ((int) InfoLMS.UserLevel < (int)EUserLevel.AuthorisedClient)
                 SelectUserLevel(EUserLevel.AuthorisedClient);
 
             // The invariant culture keeps '.' as the decimal separator whatever the PC locale is.
@@ -1231,11 +1231,11 @@ namespace Sensors.Scanners.LMS400
                 return;
             }
 
-            if ((int) InfoLMS.UserLevel < 3)
+            if ((int) InfoLMS.UserLevel < (int)EUserLevel.AuthorisedClient)
                 SelectUserLevel(EUserLevel.AuthorisedClient);
 
             SendData("sWN SYtype " + ((int)SyncMode).ToString("X2"));
-            if ((int)SyncMode > 0)
+            if ((int)SyncMode > (int)ESyncMode.NoSync)
                 SendData("sWN SYphas +" + PhaseOffset);
         }
         
