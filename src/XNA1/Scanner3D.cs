@@ -291,14 +291,12 @@ namespace XNA1
 
             if (actualValues == null) return;
 
-            List<scanCONTROL.XZpoint> tmpProfile = new List<scanCONTROL.XZpoint>(actualValues);
-
             actualProfile_lock.EnterWriteLock();
 
             actualProfile.Clear();
 
             // all points are transformed into the world coordinates
-            foreach (scanCONTROL.XZpoint point in tmpProfile)
+            foreach (scanCONTROL.XZpoint point in actualValues)
             {
                 // Readings at or below 10 are kept as damaged placeholders rather than dropped, so
                 // every profile keeps one entry per sensor column and indices line up across
@@ -673,8 +671,6 @@ namespace XNA1
 
         public void Calibrate()
         {
-            EventWaitHandle waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
-
             if (SIMULATE)
             {
                 Calibration_Step2(this, EventArgs.Empty);
@@ -711,10 +707,10 @@ namespace XNA1
                 // pro TXT format:
                 float distX = 0, distY = 0;
                 // distance mezi body skenu ve dvou profilech a distance mezi dvěma profily (normálové vzdálenosti)
-                for (int i = 1; i < memoryProfile.Count; i++) if (Math.Abs(memoryProfile[i][0].Point.Y - memoryProfile[i - 1][0].Point.Y) > 0) { distY = (float)Math.Abs(memoryProfile[i][0].Point.Y - memoryProfile[i - 1][0].Point.Y); break; }
+                for (int i = 1; i < memoryProfile.Count; i++) if (Math.Abs(memoryProfile[i][0].Point.Y - memoryProfile[i - 1][0].Point.Y) > 0) { distY = Math.Abs(memoryProfile[i][0].Point.Y - memoryProfile[i - 1][0].Point.Y); break; }
                 // distX is taken from the first two points of profile 0 alone. It needs at least
                 // two points there and assumes even spacing.
-                distX = (float)Math.Abs(memoryProfile[0][1].Point.X - memoryProfile[0][0].Point.X);
+                distX = Math.Abs(memoryProfile[0][1].Point.X - memoryProfile[0][0].Point.X);
 
                 // Š a D velikost matice v mm pro TXT format
                 int biggest = 0;
