@@ -310,7 +310,7 @@ namespace XNA1
                     // The sensor gives X across the laser line and Z as distance. They go in the
                     // local X and Y axes with local Z zero, so the robot pose rotation carries
                     // them into world space.
-                    Vector3 normalVector = new Vector3((float)point.X, (float)point.Z, 0);
+                    Vector3 localPoint = new Vector3((float)point.X, (float)point.Z, 0);
                     // The scanner correction is applied first, then the current robot pose.
                     // Row-vector order means rotations run X (w), then Y (v), then Z (u), then
                     // translation. Swapping the factors changes the resulting world point.
@@ -324,7 +324,7 @@ namespace XNA1
                                  * Matrix.CreateRotationY(MathHelper.ToRadians(realV))
                                  * Matrix.CreateRotationZ(MathHelper.ToRadians(realU)));
                     transform *= Matrix.CreateTranslation(realX, realY, realZ);
-                    actualProfile.Add(new ScanPoint(Vector3.Transform(normalVector, transform), false));
+                    actualProfile.Add(new ScanPoint(Vector3.Transform(localPoint, transform), false));
                 }
             }
 
@@ -436,14 +436,14 @@ namespace XNA1
             List<List<float>> distances = new List<List<float>>(profiles.Count);
 
             foreach (List<ScanPoint> profile in profiles) {
-                List<float> x = new List<float>(profile.Count);
-                x.Add(0);
-                // The loop starts at 2, so x[k] holds the Z step from point k to point k+1. With
+                List<float> zSteps = new List<float>(profile.Count);
+                zSteps.Add(0);
+                // The loop starts at 2, so zSteps[k] holds the Z step from point k to point k+1. With
                 // the leading 0, the list is one shorter than the profile, and index k lines up
-                // with profile point k. For Z = 5,5,9,9 this gives x = 0,0,4.
+                // with profile point k. For Z = 5,5,9,9 this gives zSteps = 0,0,4.
                 for (int i = 2; i < profile.Count; i++)
-                    x.Add(profile[i].Point.Z - profile[i - 1].Point.Z);
-                distances.Add(x);
+                    zSteps.Add(profile[i].Point.Z - profile[i - 1].Point.Z);
+                distances.Add(zSteps);
             }
 
             // The mean absolute Z step over all profiles is the baseline. A jump is counted as an
@@ -480,11 +480,11 @@ namespace XNA1
                     if (end < profiles[i].Count - 2) end += 2;
                     if (start > 0 && end > 0 && start < end)
                     {
-                        List<ScanPoint> x = new List<ScanPoint>(profiles[i]);
-                        x.RemoveRange(start, end - start + 1);
-                        x.Insert(start, new ScanPoint(true));
-                        x.Insert(start, new ScanPoint(true));
-                        outputProfiles.Add(x);
+                        List<ScanPoint> croppedProfile = new List<ScanPoint>(profiles[i]);
+                        croppedProfile.RemoveRange(start, end - start + 1);
+                        croppedProfile.Insert(start, new ScanPoint(true));
+                        croppedProfile.Insert(start, new ScanPoint(true));
+                        outputProfiles.Add(croppedProfile);
                     }
                     else outputProfiles.Add(new List<ScanPoint>(profiles[i]));
                 }
