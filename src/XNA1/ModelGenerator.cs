@@ -173,7 +173,7 @@ namespace XNA1
                     scanner3D.MemoryLock();
                     // This is a snapshot taken under the lock, so later recalculation starts from
                     // the original stored profiles.
-                    var memory1 = Extensions.Clone(scanner3D.Memory);
+                    var savedMemory = Extensions.Clone(scanner3D.Memory);
                     scanner3D.MemoryUnlock();
 
                     //try different coordinates (around the 0-mm-point)
@@ -192,7 +192,7 @@ namespace XNA1
                                     for (float pitch = 0 - maxOffset; pitch <= 0 + maxOffset; pitch += step)
                                     {
                                         //set memory again
-                                        scanner3D.memoryProfile = Extensions.Clone(memory1);
+                                        scanner3D.memoryProfile = Extensions.Clone(savedMemory);
                                         // The argument order (z, 0, roll, y, pitch, x) differs
                                         // from the loop names, so each tested offset reaches a
                                         // different field of TrajectoryPoint than its variable
@@ -329,10 +329,10 @@ namespace XNA1
                 #region save/load/show model
                 if (keyboardState.IsKeyDown(Keys.S)) //input
                 {
-                    SaveFileDialog open = new SaveFileDialog();
-                    if (open.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    SaveFileDialog save = new SaveFileDialog();
+                    if (save.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        scanner3D.SaveMemoryToFile(open.FileName);
+                        scanner3D.SaveMemoryToFile(save.FileName);
                     }
                 }
                 if (keyboardState.IsKeyDown(Keys.W)) //input
