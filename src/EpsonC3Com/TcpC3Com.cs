@@ -324,11 +324,11 @@ namespace EpsonC3Com {
 
                 // Copying the delegate first means a handler removed on another thread between the
                 // check and the call cannot cause a NullReferenceException.
-                CloseHandler temp = ClosingConnection;
-                if (temp != null)
+                CloseHandler handler = ClosingConnection;
+                if (handler != null)
                 {
                     //je zde naplnen - muze se zavolat
-                    temp();
+                    handler();
                 }
             }, null);
         }
@@ -1468,10 +1468,10 @@ namespace EpsonC3Com {
 
                 // DataRead runs on the constructing thread, after the I/O or timer thread has left
                 // its lock.
-                DataReadHandler temp = DataRead;
-                if (temp != null) {
+                DataReadHandler handler = DataRead;
+                if (handler != null) {
                     //je zde naplnen - muze se zavolat
-                    temp();
+                    handler();
                 }
             }, null);
         }
@@ -1748,8 +1748,8 @@ namespace EpsonC3Com {
                 if (SentData == "CurPosP" || SentData == "CurPosJ") {
 
                     // Six copies of the same separator split exactly as a single ' ' would.
-                    char[] cr = { ' ', ' ', ' ', ' ', ' ', ' ' };
-                    string[] valPos = receiveString.Split(cr);
+                    char[] separators = { ' ', ' ', ' ', ' ', ' ', ' ' };
+                    string[] valPos = receiveString.Split(separators);
 
                     if (valPos.Length == 7) {
                         if (valPos[0] == "CurPosP:") {
@@ -1801,12 +1801,12 @@ namespace EpsonC3Com {
 
                 } else if (SentData == "DI") {
 
-                    string num = receiveString.Replace("DI:", "");
-                    num = num.TrimStart(new char[] { });
+                    string boolText = receiveString.Replace("DI:", "");
+                    boolText = boolText.TrimStart(new char[] { });
                     try {
                         // Convert.ToBoolean accepts only "True" or "False" in any letter case. "1"
                         // or "0" fails with [E3].
-                        RecBlock.RecBool = Convert.ToBoolean(num, CultureInfo.InvariantCulture);
+                        RecBlock.RecBool = Convert.ToBoolean(boolText, CultureInfo.InvariantCulture);
                     } catch (FormatException) {
                         ErrorShow("Bad answer recieved [E3] - bad format of values");
                         return ReceiveBlock.RecState.ValError;
@@ -1814,10 +1814,10 @@ namespace EpsonC3Com {
 
                 } else if (SentData == "DOR") {
 
-                    string num = receiveString.Replace("DOR:", "");
-                    num = num.TrimStart(new char[] { });
+                    string boolText = receiveString.Replace("DOR:", "");
+                    boolText = boolText.TrimStart(new char[] { });
                     try {
-                        RecBlock.RecBool = Convert.ToBoolean(num, CultureInfo.InvariantCulture);
+                        RecBlock.RecBool = Convert.ToBoolean(boolText, CultureInfo.InvariantCulture);
                     } catch (FormatException) {
                         ErrorShow("Bad answer recieved [E3] - bad format of values");
                         return ReceiveBlock.RecState.ValError;
@@ -1825,10 +1825,10 @@ namespace EpsonC3Com {
 
                 } else if (SentData == "GoM") {
 
-                    string num = receiveString.Replace("GoM:", "");
-                    num = num.TrimStart(new char[] { });
+                    string boolText = receiveString.Replace("GoM:", "");
+                    boolText = boolText.TrimStart(new char[] { });
                     try {
-                        RecBlock.RecBool = Convert.ToBoolean(num, CultureInfo.InvariantCulture);
+                        RecBlock.RecBool = Convert.ToBoolean(boolText, CultureInfo.InvariantCulture);
                     } catch (FormatException) {
                         ErrorShow("Bad answer recieved [E3] - bad format of values");
                         return ReceiveBlock.RecState.ValError;
@@ -1836,10 +1836,10 @@ namespace EpsonC3Com {
 
                 } else if (SentData == "PullM") {
 
-                    string num = receiveString.Replace("PullM:", "");
-                    num = num.TrimStart(new char[] { });
+                    string boolText = receiveString.Replace("PullM:", "");
+                    boolText = boolText.TrimStart(new char[] { });
                     try {
-                        RecBlock.RecBool = Convert.ToBoolean(num, CultureInfo.InvariantCulture);
+                        RecBlock.RecBool = Convert.ToBoolean(boolText, CultureInfo.InvariantCulture);
                     } catch (FormatException) {
                         ErrorShow("Bad answer recieved [E3] - bad format of values");
                         return ReceiveBlock.RecState.ValError;
