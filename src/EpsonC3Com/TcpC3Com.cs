@@ -1487,11 +1487,6 @@ namespace EpsonC3Com {
 
             try {
 
-                // The returned string is always empty. The reply arrives asynchronously through
-                // RecBlock and the DataRead event, after Read has returned.
-                string returnData = String.Empty;
-
-
                 //aby bylo mozno pokracovat v praci
                 RecBlock.ReceivedState = 0;
                 // State stays Waiting until the parser or the timeout path replaces it. The
@@ -1545,7 +1540,9 @@ namespace EpsonC3Com {
                     RecBlock.ReadBuffer,0 ,RecBlock.ReadBuffer.Length
                     , new AsyncCallback(ReadCallback), null );
 
-                return returnData;
+                // The returned string is always empty. The reply arrives asynchronously through
+                // RecBlock and the DataRead event, after Read has returned.
+                return String.Empty;
 
             } catch (SocketException err) {
 
