@@ -64,7 +64,7 @@ namespace Tests
 
             public void Send(params byte[][] frames) { foreach (var f in frames) device.Send(f); }
             public void Reply(string text) { Send(Frame(text)); }
-            public void WaitFor(Func<bool> done) { Assert.True(SpinWait.SpinUntil(done, 10000)); }
+            public void WaitFor(Func<bool> done) { Assert.True(SpinWait.SpinUntil(() => { lock (Errors) return done(); }, 10000)); }
             public void Dispose() { Scanner.Dispose(); device.Close(); listener.Stop(); }
         }
 
@@ -168,7 +168,7 @@ namespace Tests
             using (var l = new Link())
             {
                 var changed = new List<ScannerLMS400.ParametersEventArgs>();
-                l.Scanner.OnParametersChanged += (s, e) => changed.Add(e);
+                l.Scanner.OnParametersChanged += (s, e) => { lock (changed) changed.Add(e); };
                 l.Reply("sAN GetAccessMode 00");
                 l.WaitFor(() => l.Scanner.InfoLMS.UserLevel == ScannerLMS400.EUserLevel.NobodyLoggedIn);
                 l.Scanner.ConfigByFreqAndAng(500, 0.25f);
@@ -178,7 +178,7 @@ namespace Tests
                 Assert.Equal(new[] { "sMN mSCconfigbyfreq 02 B21ACE26 +300 02 +60.0 +40.0", "sMN mSCconfigbyang 02 B21ACE26 +0.1000 02 +55.0 +70.0" }, l.Read(2));
 
                 l.Reply("sAN mSCsetscanconfig 00000000 43FA0000 3E800000 64");
-                l.WaitFor(() => changed.Count == 1);
+                l.WaitFor(() => { lock (changed) return changed.Count == 1; });
                 Assert.Equal(new object[] { 500f, 0.25f, (byte)100 }, new object[] { changed[0].ScanningFrequency, changed[0].AngularResolution, changed[0].ValueQuality });
                 Assert.Equal(0.25f, l.Scanner.InfoLMS.AngularResolution);
                 l.Reply("sAN mSCsetscanconfig 0000CE07");
