@@ -265,9 +265,19 @@ public class EpsonC3ComTests : IDisposable
         Assert.Equal(2, ended);
     }
 
+    // Runs each posted event under Gate, so a call made under Gate does not interleave with an
+    // event handler, as on the program's one UI thread.
+    sealed class SerialContext : SynchronizationContext
+    {
+        public readonly object Gate = new object();
+        public override void Post(SendOrPostCallback d, object state) { base.Post(s => { lock (Gate) d(s); }, state); }
+    }
+
     [Fact]
     public void GoPTP_GoodFile_RunsEveryPointThroughTheRobot_AndRefusesAnotherMeanwhile()
     {
+        var context = new SerialContext();
+        SynchronizationContext.SetSynchronizationContext(context);
         using (var robot = new RobotPeer()) {
             var scanner = new Scanner3D();
             var ended = new ManualResetEventSlim();
@@ -277,8 +287,10 @@ public class EpsonC3ComTests : IDisposable
             try {
                 scanner.Initialize();
                 Assert.True(SpinWait.SpinUntil(() => scanner.W == -90, 20000));   // initial pose read back
-                Assert.True(scanner.GoPTP(file));
-                Assert.False(scanner.GoPTP(new List<Scanner3D.TrajectoryPoint> { new Scanner3D.TrajectoryPoint(1, 2, 3) }));
+                lock (context.Gate) {
+                    Assert.True(scanner.GoPTP(file));
+                    Assert.False(scanner.GoPTP(new List<Scanner3D.TrajectoryPoint> { new Scanner3D.TrajectoryPoint(1, 2, 3) }));
+                }
                 Assert.True(ended.Wait(20000));
                 Assert.True(SpinWait.SpinUntil(() => scanner.X == 30, 20000));
                 Assert.Equal(new[] { "ToolS 1 0.5 43 25.5 0 0.5 0.5", "Tool 1", "Go 50 540 440 0 0 -90",
